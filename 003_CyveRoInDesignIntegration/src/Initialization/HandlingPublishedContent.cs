@@ -1,0 +1,237 @@
+/*
+ * Runs layout scripts on the publishing server whenever content is published on the web host. Each
+ * publish event is tried against two paths in turn. The naming-card path is driven by Template and
+ * NamingCard URL properties. The catalogue path is driven by a pipe-separated PELSALIATemplate
+ * property and a catalogueUrl property. Each path gathers its values and returns quietly when one
+ * is missing. It then prefixes content ids with a site name and an underscore, and passes four
+ * named arguments to InDesignServerScriptUtils.RunScriptOnInDesignServer.
+ */
+using EPiServer;
+using EPiServer.Core;
+using EPiServer.Framework;
+using EPiServer.Framework.Initialization;
+using EPiServer.ServiceLocation;
+using EPiServer.Web;
+using EPiServer.Web.Routing;
+using log4net;
+using PELSALIA.Framework.Utils;
+using CyveRo.InDesignIntegration.Models.InDesignMedia;
+using CyveRo.InDesignIntegration.Repositories;
+using CyveRo.Core.Models.Pages;
+using System;
+using System.Collections.Generic;
+using CyveRo.InDesignIntegration.Utils;
+
+namespace CyveRo.InDesignIntegration.Initialization
+{
+    /// <summary>
+    ///  HandlingPublishedContent class
+    /// </summary>
+    [ModuleDependency(typeof(EPiServer.Web.InitializationModule))]
+    public class HandlingPublishedContent : IInitializableModule
+    {
+        private static readonly ILog log = LogManager.GetLogger(typeof(HandlingPublishedContent));
+
+        private IInDesignContentRepository _inDesignContentRepository;
+        private IContentRepository _contentRepository;
+
+        /// <summary>
+        /// Initialize
+        /// </summary>
+        /// <param name="context">Instance of InitializationEngine</param>
+        public void Initialize(InitializationEngine context)
+        {
+            // Only the web application host subscribes to publish events, so other host types
+            // never run these scripts. The repositories below are still resolved for every host.
+            if (context.HostType == HostType.WebApplication)
+                DataFactory.Instance.PublishedContent += PublishedContent;
+            _contentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
+            _inDesignContentRepository = ServiceLocator.Current.GetInstance<IInDesignContentRepository>();
+        }
+
+        /// <summary>
+        /// Preload
+        /// </summary>
+        /// <param name="parameters">The parameters</param>
+        public void Preload(string[] parameters)
+        {
+
+        }
+
+        /// <summary>
+        /// Do uninitialize
+        /// </summary>
+        /// <param name="context">Instance of InitializationEngine</param>
+        public void Uninitialize(InitializationEngine context)
+        {
+
+        }
+
+        /// <summary>
+        /// Handles content that links both a template file and a naming card. Both links must
+        /// resolve to content ids, and the template must load as IdTemplateFile. Its script
+        /// setting, combined with the current site id, must split into exactly three parts. Any
+        /// failed step returns without running a script.
+        /// </summary>
+        private void DoCMSNamingCardScript(object sender, ContentEventArgs e)
+        {
+            // Id of the published content itself, later sent as argContentID.
+            string selectedTemplateFileId = e.Content.ContentLink.ID.ToString();
+            string templateUrlPath = string.Empty;
+            string templateFilePath = string.Empty;
+            string namingCardUrlPath = string.Empty;
+            string runningScriptName = string.Empty;
+            // Listing all properties on the content
+            foreach (var property in e.Content.Property)
+            {
+                var valObj = property.Value;
+                // CMS folder structure
+                if (property.Name == "Template")
+                {
+                    // The property holds a URL; routing it back through UrlResolver yields the
+                    // linked content, whose numeric id is kept as a string.
+                    var urlBuilder = new UrlBuilder(property.Value.ToString());
+                    var referenced = UrlResolver.Current.Route(urlBuilder);
+                    templateUrlPath = referenced.ContentLink.ID.ToString();
+                }
+                if (property.Name == "NamingCard")
+                {
+                    var urlBuilder = new UrlBuilder(property.Value.ToString());
+                    var referenced = UrlResolver.Current.Route(urlBuilder);
+                    namingCardUrlPath = referenced.ContentLink.ID.ToString();
+                }
+            }
+            if (string.IsNullOrEmpty(templateUrlPath) || string.IsNullOrEmpty(namingCardUrlPath))
+            {
+                return;
+            }
+            // A template reference that is not an IdTemplateFile gives null here and ends the
+            // handler.
+            var IdTemplateFile = _contentRepository.Get<IContent>(new ContentReference(templateUrlPath)) as IdTemplateFile;
+            if (IdTemplateFile != null)
+            {
+                templateFilePath = EPiServer.Web.Routing.UrlResolver.Current.GetUrl(IdTemplateFile.ContentLink);
+                runningScriptName = NamingUtils.CombineContentIdWithCurrentSiteId(_inDesignContentRepository.GetCurrentSiteId(), IdTemplateFile.RunningScriptNameFromInDesignDesktop);
+            }
+            else
+            {
+                return;
+            }
+
+            if (string.IsNullOrEmpty(runningScriptName))
+            {
+                return;
+            }
+            // Example: on a site named Main with template 42, naming card 57 and published content
+            // 90, the values become Main_42, Main_57 and Main_90.
+            templateUrlPath = SiteDefinition.Current.Name + "_" + templateUrlPath;
+            namingCardUrlPath = SiteDefinition.Current.Name + "_" + namingCardUrlPath;
+            selectedTemplateFileId = SiteDefinition.Current.Name + "_" + selectedTemplateFileId;
+            string propertyScriptFilePathInServer = string.Empty;
+            string propertyScriptType = string.Empty;
+            string propertyScriptFilePath = string.Empty;
+            // The combined script setting must hold three parts separated by #.#.: the script path
+            // on the server, the script type and the script file path. Any other count runs
+            // nothing.
+            string[] scriptInfo = runningScriptName.Split(new[] { "#.#." }, StringSplitOptions.None);
+            if (scriptInfo.Length == 3)
+            {
+                propertyScriptFilePathInServer = scriptInfo[0];
+                propertyScriptType = scriptInfo[1];
+                propertyScriptFilePath = scriptInfo[2];
+                Dictionary<string, string> arguments = new Dictionary<string, string>();
+                arguments.Add("argTemplateContentID", templateUrlPath);
+                arguments.Add("argTemplateUrl", templateFilePath);
+                arguments.Add("argContentID", selectedTemplateFileId);
+                arguments.Add("argPrintFileId", namingCardUrlPath);
+                InDesignServerScriptUtils.RunScriptOnInDesignServer(propertyScriptFilePathInServer, propertyScriptType, propertyScriptFilePath, arguments);
+            }
+        }
+
+
+        /// <summary>
+        /// Handles content whose PELSALIATemplate property holds seven pipe-separated fields: website
+        /// id, template file id, a third field this path ignores, template URL, server script path,
+        /// script type and script file path. The template id and server script path are prefixed
+        /// with the website id taken from that string. The published content id and catalogue id
+        /// are prefixed with the current site name instead.
+        /// </summary>
+        private void DoCatalogueScript(object sender, ContentEventArgs e)
+        {
+            string websiteid = string.Empty;
+            string contentId = e.Content.ContentLink.ID.ToString();
+            string selectedTemplateFileId = string.Empty;
+            string templateFilePath = string.Empty;
+            string catalogueUrlPath = string.Empty;
+            string propertyScriptFilePathInServer = string.Empty;
+            string propertyScriptType = string.Empty;
+            string propertyScriptFilePath = string.Empty;
+            // Listing all properties on the content
+            foreach (var property in e.Content.Property)
+            {
+                var valObj = property.Value;
+                if (property.Name == "PELSALIATemplate")
+                {
+                    string propertyTemplate = property.Value.ToString();
+                    string[] templateInfo = propertyTemplate.Split('|');
+                    // A value with any other field count leaves every script value empty, so the
+                    // checks below return before running.
+                    if (templateInfo.Length == 7)
+                    {
+                        websiteid = templateInfo[0];
+                        selectedTemplateFileId = websiteid + "_" + templateInfo[1];
+                        templateFilePath = templateInfo[3];
+
+                        propertyScriptFilePathInServer = websiteid + "_" + templateInfo[4];
+                        propertyScriptType = templateInfo[5];
+                        propertyScriptFilePath = templateInfo[6];
+
+                    }
+                }
+                // CMS folder structure
+                if (property.Name == "catalogueUrl")
+                {
+                    var urlBuilder = new UrlBuilder(property.Value.ToString());
+                    var referenced = UrlResolver.Current.Route(urlBuilder);
+                    // Resolved the same way as the naming-card links, then prefixed at once, e.g.
+                    // Main_57 for content 57 on a site named Main.
+                    catalogueUrlPath = SiteDefinition.Current.Name + "_" + referenced.ContentLink.ID.ToString();
+                }
+            }
+            if (string.IsNullOrEmpty(selectedTemplateFileId) || string.IsNullOrEmpty(catalogueUrlPath))
+            {
+                return;
+            }
+
+            if (string.IsNullOrEmpty(propertyScriptFilePathInServer))
+            {
+                return;
+            }
+            Dictionary<string, string> arguments = new Dictionary<string, string>();
+            arguments.Add("argTemplateContentID", selectedTemplateFileId);
+            arguments.Add("argTemplateUrl", templateFilePath);
+            arguments.Add("argContentID", SiteDefinition.Current.Name + "_" + contentId);
+            arguments.Add("argPrintFileId", catalogueUrlPath);
+            InDesignServerScriptUtils.RunScriptOnInDesignServer(propertyScriptFilePathInServer,
+                propertyScriptType, propertyScriptFilePath, arguments);
+        }
+
+        /// <summary>
+        /// Both handlers share one try, so an exception in the naming-card path also skips the
+        /// catalogue path. Any exception is discarded here and doesn't propagate to the code that
+        /// raised the publish event.
+        /// </summary>
+        private void PublishedContent(object sender, ContentEventArgs e)
+        {
+            try
+            {
+                DoCMSNamingCardScript(sender, e);
+                DoCatalogueScript(sender, e);
+
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using EPiServer.Data.Dynamic;
+
+
+namespace CyveRo.InDesignIntegration.Models
+{
+	[EPiServerDataStore(AutomaticallyRemapStore = true)]
+	public class RowTemplateData : IDynamicData
+	{
+		public List<CellTemplateData> Cells { get; set; }
+
+		public Identity Id { get; set; }
+
+		public float Height { get; set; }
+	}
+}
