@@ -1,7 +1,6 @@
 using EPiServer;
 using EPiServer.Configuration;
 using EPiServer.Framework.Localization;
-using EPiServer.Shell.Configuration;
 using EPiServer.Shell.Modules;
 using EPiServer.Shell.Navigation;
 using System;

@@ -13,6 +13,19 @@ namespace PELSALIA.Framework.Common
         DocumentTemplate = 5,
         LibraryFolder = 6,
         DocumentTemplateFolder = 7,
+        Module = 8,
+        Content = 9,
+        File = 10,
+        DocumentFolder = 11,
+        FlippingBook = 12,
+        PrintPdf = 13,
+        PageTemplateFolder = 14,
+        ProfileFolder = 15,
+        ScriptFolder = 16,
+        PageTemplateFile = 17,
+        DocumentTemplateFile = 18,
+        ScriptFile = 19,
+        ProfileFile = 20,
         Default = 100
     }
 }

@@ -4,6 +4,8 @@
  * Combine methods check nothing. On a failed match, the TryGet methods leave their outputs empty,
  * put a formatted MessageContants text in errorMessage, and return false.
  */
+using System;
+using System.Text;
 using System.Text.RegularExpressions;
 using PELSALIA.Framework.Common;
 
@@ -149,5 +151,35 @@ namespace PELSALIA.Framework.Utils
             return false;
         }
         #endregion -- Get field name and content id --
+
+        #region -- Decode utf-32 string --
+
+        /// <summary>
+        /// Decode a string that the client has encoded with utf-32: every code unit becomes four
+        /// characters, each holding one byte (charCode &amp; 255, little-endian).
+        /// </summary>
+        /// <param name="encodedValue">Encoded value</param>
+        /// <returns>Decoded value</returns>
+        public static string UTF32ToString(string encodedValue)
+        {
+            if (encodedValue.Length % 4 != 0)
+            {
+                throw new FormatException("The value is not utf-32 encoded");
+            }
+
+            var bytes = new byte[encodedValue.Length];
+            for (var i = 0; i < encodedValue.Length; i++)
+            {
+                if (encodedValue[i] > 255)
+                {
+                    throw new FormatException("The value is not utf-32 encoded");
+                }
+                bytes[i] = (byte)encodedValue[i];
+            }
+
+            return new UTF32Encoding(false, false, true).GetString(bytes);
+        }
+
+        #endregion -- Decode utf-32 string --
     }
 }

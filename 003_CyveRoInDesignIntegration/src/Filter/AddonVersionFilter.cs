@@ -16,7 +16,7 @@ namespace CyveRo.InDesignIntegration.Filter
 	/// <summary>
 	/// The attribute to use with action which is intended for checking validation of request addon version and current addon version.
 	/// </summary>
-	public class AddonVersionFilter : ActionFilterAttribute
+	public class AddonVersionFilterAttribute : ActionFilterAttribute
 	{
 		/// <summary>
 		/// Check validation of request addon version and current addon version.

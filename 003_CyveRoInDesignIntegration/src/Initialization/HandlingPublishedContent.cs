@@ -17,7 +17,6 @@ using log4net;
 using PELSALIA.Framework.Utils;
 using CyveRo.InDesignIntegration.Models.InDesignMedia;
 using CyveRo.InDesignIntegration.Repositories;
-using CyveRo.Core.Models.Pages;
 using System;
 using System.Collections.Generic;
 using CyveRo.InDesignIntegration.Utils;

@@ -14,7 +14,6 @@ using EPiServer.Security;
 using EPiServer.ServiceLocation;
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.EntityFramework;
-using PELSALIA.Framework.Models.MasterData;
 using PELSALIA.Framework.Models.Services;
 using PELSALIA.Framework.ServiceInterfaces;
 using CyveRo.InDesignIntegration.Repositories;

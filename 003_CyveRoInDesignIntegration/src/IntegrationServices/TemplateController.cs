@@ -4,7 +4,6 @@
  * than injected through the constructor.
  */
 using System.Web.Http;
-using EPiServer.Editor;
 using CyveRo.InDesignIntegration.Models.InDesignMedia;
 using CyveRo.InDesignIntegration.Repositories;
 using PELSALIA.Framework.Models.Services;

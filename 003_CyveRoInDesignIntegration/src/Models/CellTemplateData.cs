@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using EPiServer.Data;
 using EPiServer.Data.Dynamic;
 
 namespace CyveRo.InDesignIntegration.Models

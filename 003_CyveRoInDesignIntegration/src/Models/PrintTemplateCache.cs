@@ -1,5 +1,4 @@
 using EPiServer;
-using EPiServer.BaseLibrary.Context.Global;
 using System;
 
 namespace CyveRo.InDesignIntegration.Models

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using EPiServer.Data;
 using EPiServer.Data.Dynamic;
 
 

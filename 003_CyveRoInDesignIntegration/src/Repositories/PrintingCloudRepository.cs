@@ -18,6 +18,7 @@ using log4net;
 using Newtonsoft.Json;
 using PELSALIA.Framework.Common;
 using PELSALIA.Framework.Models.Services;
+using InDesignMediaItemType = PELSALIA.Framework.Common.InDesignMediaItemType;
 using PELSALIA.Framework.Utils;
 using CyveRo.Core.Configuration;
 using CyveRo.Core.Extensions;

@@ -18,7 +18,7 @@ using System.Web;
 using System.Xml;
 using EPiServer.Shell;
 using HtmlAgilityPack;
-using CyveRo.Core.ViewModels.PrintTemplates;
+using CyveRo.InDesignIntegration.Models;
 
 namespace CyveRo.InDesignIntegration.Utils
 {

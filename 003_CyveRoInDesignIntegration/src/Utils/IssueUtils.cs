@@ -5,9 +5,6 @@
 using EPiServer.Core;
 using EPiServer.ServiceLocation;
 using EPiServer;
-using CyveRo.Core.Entities;
-using CyveRo.Core.Services;
-using CyveRo.Core.DataModels.Pages;
 using CyveRo.InDesignIntegration.Models.Pages;
 using CyveRo.Core.Configuration;
 

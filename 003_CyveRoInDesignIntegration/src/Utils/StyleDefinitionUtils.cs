@@ -5,8 +5,7 @@
  * declaration group for each field that is filled in. Any cell that doesn't qualify gets an empty
  * string.
  */
-using CyveRo.Core.DataModels.PrintTemplates;
-using CyveRo.Core.ViewModels.PrintTemplates;
+using CyveRo.InDesignIntegration.Models;
 using System.Linq;
 using System.Text;
 

@@ -21,6 +21,10 @@ namespace PELSALIA.Framework.Models.Services
         public string LangID { get; set; }
         [JsonIgnore]
         public List<ContentProperty> Properties { get; set; }
+        public string ContentDataType { get; set; }
+        public string ContentAssetId { get; set; }
+        public string NavPathContent { get; set; }
+        public string FieldDetails { get; set; }
 
 
     }

@@ -12,6 +12,7 @@ namespace PELSALIA.Framework.Models.Services
         public string FieldType { get; set; }
         public string DisplayFieldValue { get; set; }
         public string LanguageID { get; set; }
+        public string PreviewUrl { get; set; }
         /// <summary>
         /// Indicate the field could be edited or not
         /// </summary>

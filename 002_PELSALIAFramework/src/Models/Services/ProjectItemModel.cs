@@ -17,6 +17,10 @@ namespace PELSALIA.Framework.Models.Services
 
         public string DownloadLinkUrl { get; set; }
 
+        public string LinkUrl { get; set; }
+
+        public Common.InDesignMediaItemType ItemType { get; set; }
+
         /// <summary>
         /// Determine the content link is project or not
         /// </summary>

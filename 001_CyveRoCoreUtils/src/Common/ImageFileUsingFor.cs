@@ -1,0 +1,11 @@
+/*
+ * What an image file variant is meant for.
+ */
+namespace CyveRo.Core.Common
+{
+    public enum ImageFileUsingFor
+    {
+        Web,
+        Print
+    }
+}
