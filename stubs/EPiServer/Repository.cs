@@ -244,6 +244,7 @@ namespace EPiServer
             var content = (ContentData)(object)Activator.CreateInstance(typeof(T));
             var contentType = ServiceLocator.Current.GetInstance<IContentTypeRepository>().Load(typeof(T));
             content.ParentLink = parentLink;
+            content.ContentGuid = Guid.NewGuid();
             content.ContentTypeID = contentType == null ? 0 : contentType.ID;
             if (IsLocalized(content))
             {

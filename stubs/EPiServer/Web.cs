@@ -62,7 +62,7 @@ namespace EPiServer
         /// </summary>
         public static string AbsoluteUrlBySettings(string url)
         {
-            return new Uri(Web.SiteDefinition.Current.SiteUrl, VirtualPathUtility.ToAbsolute("~/").TrimEnd('/') + "/" + (url ?? string.Empty).TrimStart('~', '/')).ToString();
+            return new Uri(Web.SiteDefinition.Current.SiteUrl, VirtualPathUtility.ToAbsolute("~/").TrimEnd('/') + "/" + (url ?? string.Empty).TrimStart('~', '/')).AbsoluteUri;
         }
     }
 }

@@ -1,6 +1,6 @@
 /*
  * Calls the add-on's nisapi routes on the running site the way the layout plug-in does: names and
- * passwords encoded as UTF-32 code units of one byte each, Basic credentials on every call.
+ * passwords encoded as the hexadecimal UTF-32 bytes, Basic credentials on every call.
  */
 using System;
 using System.Linq;
@@ -21,7 +21,7 @@ namespace Tests.Support
 
         public static string Encode(string value)
         {
-            return new string(Encoding.UTF32.GetBytes(value).Select(b => (char)b).ToArray());
+            return string.Concat(Encoding.UTF32.GetBytes(value).Select(b => b.ToString("x2")));
         }
 
         public static HttpClient Client(string user = Admin, string password = AdminPassword, bool encoded = true)

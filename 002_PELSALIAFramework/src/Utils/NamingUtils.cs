@@ -2,9 +2,11 @@
  * Builds combined ids by joining a site id, a content id and optionally a field name with
  * underscores, then splits them back after checking them against the patterns in Constants. The
  * Combine methods check nothing. On a failed match, the TryGet methods leave their outputs empty,
- * put a formatted MessageContants text in errorMessage, and return false.
+ * put a formatted MessageContants text in errorMessage, and return false. UTF32ToString decodes
+ * the client's encoding of names and passwords.
  */
 using System;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using PELSALIA.Framework.Common;
@@ -155,26 +157,23 @@ namespace PELSALIA.Framework.Utils
         #region -- Decode utf-32 string --
 
         /// <summary>
-        /// Decode a string that the client has encoded with utf-32: every code unit becomes four
-        /// characters, each holding one byte (charCode &amp; 255, little-endian).
+        /// Decode a value that the client has encoded with utf-32: the bytes of every code unit,
+        /// low byte first (charCode &amp; 255, then the next bytes), each written as two
+        /// hexadecimal digits, e.g. "a" is "61000000".
         /// </summary>
         /// <param name="encodedValue">Encoded value</param>
         /// <returns>Decoded value</returns>
         public static string UTF32ToString(string encodedValue)
         {
-            if (encodedValue.Length % 4 != 0)
+            if (encodedValue.Length % 8 != 0)
             {
                 throw new FormatException("The value is not utf-32 encoded");
             }
 
-            var bytes = new byte[encodedValue.Length];
-            for (var i = 0; i < encodedValue.Length; i++)
+            var bytes = new byte[encodedValue.Length / 2];
+            for (var i = 0; i < bytes.Length; i++)
             {
-                if (encodedValue[i] > 255)
-                {
-                    throw new FormatException("The value is not utf-32 encoded");
-                }
-                bytes[i] = (byte)encodedValue[i];
+                bytes[i] = byte.Parse(encodedValue.Substring(i * 2, 2), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture);
             }
 
             return new UTF32Encoding(false, false, true).GetString(bytes);

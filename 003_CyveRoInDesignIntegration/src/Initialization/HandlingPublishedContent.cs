@@ -85,7 +85,7 @@ namespace CyveRo.InDesignIntegration.Initialization
             {
                 var valObj = property.Value;
                 // CMS folder structure
-                if (property.Name == "Template")
+                if (property.Name == "Template" && valObj != null)
                 {
                     // The property holds a URL; routing it back through UrlResolver yields the
                     // linked content, whose numeric id is kept as a string.
@@ -93,7 +93,7 @@ namespace CyveRo.InDesignIntegration.Initialization
                     var referenced = UrlResolver.Current.Route(urlBuilder);
                     templateUrlPath = referenced.ContentLink.ID.ToString();
                 }
-                if (property.Name == "NamingCard")
+                if (property.Name == "NamingCard" && valObj != null)
                 {
                     var urlBuilder = new UrlBuilder(property.Value.ToString());
                     var referenced = UrlResolver.Current.Route(urlBuilder);
@@ -169,7 +169,7 @@ namespace CyveRo.InDesignIntegration.Initialization
             foreach (var property in e.Content.Property)
             {
                 var valObj = property.Value;
-                if (property.Name == "PELSALIATemplate")
+                if (property.Name == "PELSALIATemplate" && valObj != null)
                 {
                     string propertyTemplate = property.Value.ToString();
                     string[] templateInfo = propertyTemplate.Split('|');
@@ -188,7 +188,7 @@ namespace CyveRo.InDesignIntegration.Initialization
                     }
                 }
                 // CMS folder structure
-                if (property.Name == "catalogueUrl")
+                if (property.Name == "catalogueUrl" && valObj != null)
                 {
                     var urlBuilder = new UrlBuilder(property.Value.ToString());
                     var referenced = UrlResolver.Current.Route(urlBuilder);
