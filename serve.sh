@@ -47,7 +47,8 @@ http {
 }
 CONF
   nohup mono "$ROOT/stubs/InDesignServer/bin/Debug/net48/InDesignServer.exe" 18383 "$D/indesignserver.log" > "$D/indesignserver.out" 2>&1 & echo $! > "$D/indesignserver.pid"
-  rm -f "$D/fcgi.sock"
+  # the site's content lives in memory: files of an earlier run belong to no content
+  rm -rf "$D/fcgi.sock" "$ROOT/site/App_Data" "$ROOT/site/ProcessedPrint"
   cd "$ROOT/site"
   MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$ROOT/site" /socket=unix:"$D/fcgi.sock" /printlog=true > "$D/fcgi.log" 2>&1 &
   echo $! > "$D/fcgi.pid"
