@@ -62,7 +62,7 @@ namespace EPiServer
         /// </summary>
         public static string AbsoluteUrlBySettings(string url)
         {
-            return new Uri(Web.SiteDefinition.Current.SiteUrl, VirtualPathUtility.ToAbsolute("~/").TrimEnd('/') + "/" + (url ?? string.Empty).TrimStart('~', '/')).AbsoluteUri;
+            return new Uri(Web.SiteDefinition.Current.SiteUrl, Web.Routing.UrlResolver.Root() + (url ?? string.Empty).TrimStart('~', '/')).AbsoluteUri;
         }
     }
 }
@@ -182,6 +182,7 @@ namespace EPiServer.Web
     /// <summary>
     /// The stand-in CMS's own initialization module: the content services and the media route.
     /// </summary>
+    [EPiServer.Framework.InitializableModule]
     public class InitializationModule : EPiServer.Framework.IInitializableModule
     {
         /// <summary>
@@ -363,9 +364,13 @@ namespace EPiServer.Web.Routing
             return repository.Get<IContent>(current);
         }
 
-        private static string Root()
+        /// <summary>
+        /// The virtual path of the application, ending with a slash; outside a request (where
+        /// System.Web's runtime would take over the configuration), the root.
+        /// </summary>
+        internal static string Root()
         {
-            return HttpRuntime.AppDomainAppVirtualPath == null ? "/" : VirtualPathUtility.AppendTrailingSlash(HttpRuntime.AppDomainAppVirtualPath);
+            return HttpContext.Current == null ? "/" : VirtualPathUtility.AppendTrailingSlash(HttpRuntime.AppDomainAppVirtualPath);
         }
 
         private static string Join(List<string> segments, bool isFile)

@@ -38,18 +38,22 @@ namespace Tests.Support
 
         public static void Stop()
         {
-            var pidFile = Path.Combine(RunFolder, "indesignserver.pid");
-            using (var process = Process.GetProcessById(int.Parse(File.ReadAllText(pidFile).Trim())))
-            {
-                process.Kill();
-                process.WaitForExit();
-            }
+            Stop(Path.Combine(RunFolder, "indesignserver.pid"));
         }
 
         public static void Start()
         {
+            Start(18383, LogFile, Path.Combine(RunFolder, "indesignserver.pid"));
+        }
+
+        /// <summary>
+        /// Starts a layout-server stand-in on the port, logging to the file; its process id goes
+        /// to the pid file.
+        /// </summary>
+        public static void Start(int port, string logFile, string pidFile)
+        {
             var exe = Path.Combine(SiteFixture.RepositoryRoot, "stubs/InDesignServer/bin/Debug/net48/InDesignServer.exe");
-            var command = string.Format("nohup mono '{0}' 18383 '{1}' > /dev/null 2>&1 & echo $! > '{2}'", exe, LogFile, Path.Combine(RunFolder, "indesignserver.pid"));
+            var command = string.Format("nohup mono '{0}' {1} '{2}' > /dev/null 2>&1 & echo $! > '{3}'", exe, port, logFile, pidFile);
             using (var process = Process.Start(new ProcessStartInfo("bash", "-c \"" + command + "\"") { UseShellExecute = false }))
             {
                 process.WaitForExit();
@@ -58,7 +62,7 @@ namespace Tests.Support
             {
                 try
                 {
-                    using (new TcpClient("127.0.0.1", 18383))
+                    using (new TcpClient("127.0.0.1", port))
                     {
                         return;
                     }
@@ -67,6 +71,15 @@ namespace Tests.Support
                 {
                     Thread.Sleep(100);
                 }
+            }
+        }
+
+        public static void Stop(string pidFile)
+        {
+            using (var process = Process.GetProcessById(int.Parse(File.ReadAllText(pidFile).Trim())))
+            {
+                process.Kill();
+                process.WaitForExit();
             }
         }
     }

@@ -68,7 +68,9 @@ namespace CyveRo.Core.Configuration
                 var attribute = section.Attributes[char.ToLowerInvariant(property.Name[0]) + property.Name.Substring(1)];
                 if (attribute != null)
                 {
-                    property.SetValue(config, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromString(null, CultureInfo.InvariantCulture, attribute.Value));
+                    property.SetValue(config, property.PropertyType == typeof(string)
+                        ? attribute.Value
+                        : TypeDescriptor.GetConverter(property.PropertyType).ConvertFromString(null, CultureInfo.InvariantCulture, attribute.Value));
                 }
             }
             return config;
