@@ -23,6 +23,7 @@ case "$1" in
 start)
   PORT=${2:-8080}
   stop
+  if curl -s -o /dev/null "http://127.0.0.1:$PORT/"; then echo "port $PORT is in use"; exit 1; fi
   [ -n "$SKIP_BUILD" ] || dotnet build "$ROOT/BackEnd.sln" -v quiet -nologo > "$D/build.log" || { cat "$D/build.log"; exit 1; }
   sed -e "s|@ROOT@|$ROOT/site|g" -e "s|@PORT@|$PORT|g" -e "s|@D@|$D|g" > "$D/nginx.conf" <<'CONF'
 worker_processes 1;

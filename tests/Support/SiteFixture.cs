@@ -23,11 +23,12 @@ namespace Tests.Support
                 return;
             }
             Serve("start");
-            _started = true;
             if (!IsUp())
             {
+                Serve("stop");
                 throw new InvalidOperationException("The site did not start; see .run/fcgi.log");
             }
+            _started = true;
         }
 
         public static string RepositoryRoot
