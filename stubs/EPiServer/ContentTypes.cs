@@ -230,7 +230,11 @@ namespace EPiServer.DataAbstraction
 
         PropertyDefinition IPropertyDefinitionRepository.Load(int id)
         {
-            var types = ContentTypes;
+            // Reading ContentTypes builds the property definitions as well.
+            if (ContentTypes.Count == 0)
+            {
+                return null;
+            }
             PropertyDefinition definition;
             return _definitions.TryGetValue(id, out definition) ? definition : null;
         }

@@ -227,10 +227,6 @@ namespace EPiServer.Data.Dynamic
             {
                 var child = property.GetValue(value);
                 var children = child is IDynamicData ? new[] { child } : (child as IEnumerable ?? new object[0]).OfType<IDynamicData>().Cast<object>().ToArray();
-                if (child is string)
-                {
-                    continue;
-                }
                 foreach (var item in children)
                 {
                     Get(item.GetType(), true).Save(item);

@@ -46,10 +46,6 @@ namespace EPiServer.Shell.Modules
     }
 }
 
-namespace EPiServer.Shell.Configuration
-{
-}
-
 namespace EPiServer.Configuration
 {
     public class Settings
@@ -58,10 +54,6 @@ namespace EPiServer.Configuration
 
         public Uri UIUrl { get; set; } = new Uri("~/EPiServer/", UriKind.Relative);
     }
-}
-
-namespace EPiServer.BaseLibrary.Context.Global
-{
 }
 
 namespace EPiServer
