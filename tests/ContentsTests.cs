@@ -154,7 +154,7 @@ namespace Tests
             Screens.Publish(session, 5, new Dictionary<string, string>
             {
                 { "Heading", "Printed heading" },
-                { "MainBody", "<h2>News</h2><p>One <strong>strong</strong> word.</p>" },
+                { "MainBody", "<h2>News</h2><p>One <strong>strong</strong> word.</p><table><tr><td>a</td><td colspan=\"2\" rowspan=\"2\">b</td></tr><tr><td>c</td></tr></table>" },
                 { "PrintTemplateLayout", layoutId }
             });
 
@@ -165,10 +165,13 @@ namespace Tests
             Assert.Contains("<strong_5 style=\"Bold_", export);
             Assert.Contains("<layout margin=\"10px\" xmlns=\"\"><div width=\"100%\" align=\"left\" height=\"30%\" tagName=\"DemoSite_5_Heading\" textColumns=\"1\"></div><div cols=\"2\">", export);
             Assert.Contains("<style name=\"ParaStyle\"", export);
+            Assert.Contains("<entry colspan=\"2\" rowspan=\"2\" namest=\"c2\" nameend=\"c3\" morerows=\"1\">", export);
+            Assert.Contains("contentName=\"Start (sv)\" langID=\"sv\"", Api.Text(Api.Send(_client, HttpMethod.Get, "contents/DemoSite_5/sv")));
 
-            var import = "<?xml version=\"1.0\" encoding=\"utf-8\"?><content contentId=\"DemoSite_5\" lang=\"sv\"><styles /><data>"
+            var import = "<?xml version=\"1.0\" encoding=\"utf-8\"?><content contentId=\"DemoSite_5\" langID=\"sv\"><styles /><data>"
+                + "<DemoSite_5_MainBody type=\"XHTMLString\"><heading2_5 style=\"Heading2\">Nyheter</heading2_5><parastyle_5 style=\"ParaStyle\">Ett <strong_5>starkt</strong_5> ord.</parastyle_5>"
+                + "<table><tgroup cols=\"3\"><row><entry>a</entry><entry namest=\"c2\" nameend=\"c3\" morerows=\"1\">b</entry></row></tgroup></table></DemoSite_5_MainBody>"
                 + "<DemoSite_5_Heading type=\"String\">Rubrik</DemoSite_5_Heading>"
-                + "<DemoSite_5_MainBody type=\"XHTMLString\"><heading2_5 style=\"Heading2\">Nyheter</heading2_5><parastyle_5 style=\"ParaStyle\">Ett <strong_5>starkt</strong_5> ord.</parastyle_5></DemoSite_5_MainBody>"
                 + "</data></content>";
             var result = Api.Json(_client, HttpMethod.Put, "contents/DemoSite_5", Encoding.UTF8.GetBytes(import));
 
@@ -176,6 +179,7 @@ namespace Tests
             Assert.Equal("Rubrik", (string)Field(Fields("sv"), "Heading")["FieldValue"]);
             session.Get("site/edit?id=5&lang=sv");
             Assert.Contains("&lt;h2&gt;Nyheter&lt;/h2&gt;&lt;p&gt;Ett &lt;strong&gt;starkt&lt;/strong&gt; ord.&lt;/p&gt;", session.Html);
+            Assert.Contains("colspan=&quot;2&quot; rowspan=&quot;2&quot;&gt;b", session.Html);
         }
     }
 }

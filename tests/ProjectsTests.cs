@@ -84,6 +84,14 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(flipBook, "files/thumb/1.jpg")));
             Assert.Null((string)Api.Json(_client, HttpMethod.Put, "projects/print/update/" + print["ContentRef"], Encoding.ASCII.GetBytes("%PDF-1.5"))["ErrorMessage"]);
             Assert.Equal("%PDF-1.5", Api.Text(Api.Send(_client, HttpMethod.Get, "libraries/" + print["ContentRef"])));
+
+            // a name with a folder part: the PDF is kept in the print's own folder
+            var inFolder = "2026/" + name;
+            Api.Send(_client, HttpMethod.Put, "projects/print/" + folderId + "/" + Api.Encode(inFolder), Encoding.ASCII.GetBytes("%PDF-1.4"));
+            var printInFolder = Api.Json(_client, HttpMethod.Get, "libraries/" + folderId + "/projects")["Content"].First(f => (string)f["Name"] == inFolder);
+            var flipBookInFolder = Path.Combine(SiteFixture.RepositoryRoot, "site/ProcessedPrint", ((string)printInFolder["ContentRef"]).Split('_')[1]);
+            Assert.True(File.Exists(Path.Combine(flipBookInFolder, name)));
+            Assert.True(File.Exists(Path.Combine(flipBookInFolder, "index.html")));
         }
     }
 }

@@ -1,10 +1,14 @@
 /*
  * The rules that the jobs rest on, in this process: combined ids, the decoding of encoded names,
- * the inline styles of a layout cell, and the template info that the scheduled job accepts.
+ * the inline styles of a layout cell, the publish date of a print, and the template info that the
+ * scheduled job accepts.
  */
 using System;
+using System.Globalization;
+using CyveRo.InDesignIntegration.Extensions;
 using CyveRo.InDesignIntegration.InDesignServerScripts.Schedule;
 using CyveRo.InDesignIntegration.Models;
+using CyveRo.InDesignIntegration.Models.InDesignMedia;
 using CyveRo.InDesignIntegration.Utils;
 using PELSALIA.Framework.Utils;
 using Tests.Support;
@@ -67,6 +71,23 @@ namespace Tests
                 StyleDefinitionUtils.BuildStyleForColumnLayout(group, new CellTemplateData { StyleName = "heading1", PropertyTypeName = "LongString" }));
             Assert.Equal("", StyleDefinitionUtils.BuildStyleForColumnLayout(group, new CellTemplateData { StyleName = "Heading1", PropertyTypeName = "XhtmlString" }));
             Assert.Equal("", StyleDefinitionUtils.BuildStyleForColumnLayout(group, new CellTemplateData { StyleName = "Missing", PropertyTypeName = "String" }));
+        }
+
+        [Fact]
+        public void APrintPublishedTodayIsHotUnderADayFirstCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                var today = DateTime.Now;
+                Assert.True(new IdPrintFile { PublishedYear = today.Year, PublishedMonth = today.Month, PublishedDay = today.Day }.IsHotPublishedIssue());
+                Assert.False(new IdPrintFile { PublishedYear = today.Year - 1, PublishedMonth = today.Month, PublishedDay = today.Day }.IsHotPublishedIssue());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

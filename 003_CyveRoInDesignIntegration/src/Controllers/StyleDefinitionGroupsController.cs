@@ -19,13 +19,15 @@ namespace CyveRo.InDesignIntegration.Controllers
         public StyleDefinitionGroupsController(IStyleDefinitionRepository styleDefinitionService)
         {
             _styleDefinitionService = styleDefinitionService;
-            var fonts = new InstalledFontCollection();
-            _fontFamilies = new List<string> { "" };
-            foreach (var fontFamily in fonts.Families)
+            using (var fonts = new InstalledFontCollection())
             {
-                if (fontFamily.IsStyleAvailable(System.Drawing.FontStyle.Regular))
+                _fontFamilies = new List<string> { "" };
+                foreach (var fontFamily in fonts.Families)
                 {
-                    _fontFamilies.Add(fontFamily.Name);
+                    if (fontFamily.IsStyleAvailable(System.Drawing.FontStyle.Regular))
+                    {
+                        _fontFamilies.Add(fontFamily.Name);
+                    }
                 }
             }
         }

@@ -5,6 +5,7 @@
  * stored publish date with today's local date.
  */
 using System;
+using System.Globalization;
 using System.IO;
 using System.Web;
 using EPiServer.Core;
@@ -56,10 +57,10 @@ namespace CyveRo.InDesignIntegration.Extensions
 			//Get published date of current print file version
 			string publishedDateValue = string.Format("{0}/{1}/{2}", printFile.PublishedMonth, printFile.PublishedDay, printFile.PublishedYear);
 			DateTime publishedDate;
-			// The parts are joined as month/day/year and read with the current culture's rules; an
-			// unparsable or empty value returns false. Unlike the URL helpers, this method has no
-			// null check on printFile.
-			if (DateTime.TryParse(publishedDateValue, out publishedDate))
+			// The parts are joined as month/day/year and read with the invariant culture's rules,
+			// which are month first; an unparsable or empty value returns false. Unlike the URL
+			// helpers, this method has no null check on printFile.
+			if (DateTime.TryParse(publishedDateValue, CultureInfo.InvariantCulture, DateTimeStyles.None, out publishedDate))
 			{
 				return publishedDate.Date == DateTime.Now.Date;
 			}

@@ -91,13 +91,13 @@ namespace CyveRo.InDesignIntegration.Initialization
                     // linked content, whose numeric id is kept as a string.
                     var urlBuilder = new UrlBuilder(property.Value.ToString());
                     var referenced = UrlResolver.Current.Route(urlBuilder);
-                    templateUrlPath = referenced.ContentLink.ID.ToString();
+                    templateUrlPath = referenced == null ? string.Empty : referenced.ContentLink.ID.ToString();
                 }
                 if (property.Name == "NamingCard" && valObj != null)
                 {
                     var urlBuilder = new UrlBuilder(property.Value.ToString());
                     var referenced = UrlResolver.Current.Route(urlBuilder);
-                    namingCardUrlPath = referenced.ContentLink.ID.ToString();
+                    namingCardUrlPath = referenced == null ? string.Empty : referenced.ContentLink.ID.ToString();
                 }
             }
             if (string.IsNullOrEmpty(templateUrlPath) || string.IsNullOrEmpty(namingCardUrlPath))
@@ -194,7 +194,7 @@ namespace CyveRo.InDesignIntegration.Initialization
                     var referenced = UrlResolver.Current.Route(urlBuilder);
                     // Resolved the same way as the naming-card links, then prefixed at once, e.g.
                     // Main_57 for content 57 on a site named Main.
-                    catalogueUrlPath = SiteDefinition.Current.Name + "_" + referenced.ContentLink.ID.ToString();
+                    catalogueUrlPath = referenced == null ? string.Empty : SiteDefinition.Current.Name + "_" + referenced.ContentLink.ID.ToString();
                 }
             }
             if (string.IsNullOrEmpty(selectedTemplateFileId) || string.IsNullOrEmpty(catalogueUrlPath))
@@ -217,7 +217,7 @@ namespace CyveRo.InDesignIntegration.Initialization
 
         /// <summary>
         /// Both handlers share one try, so an exception in the naming-card path also skips the
-        /// catalogue path. Any exception is discarded here and doesn't propagate to the code that
+        /// catalogue path. Any exception is logged here and doesn't propagate to the code that
         /// raised the publish event.
         /// </summary>
         private void PublishedContent(object sender, ContentEventArgs e)
@@ -228,8 +228,9 @@ namespace CyveRo.InDesignIntegration.Initialization
                 DoCatalogueScript(sender, e);
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                log.Error(ex);
             }
         }
     }

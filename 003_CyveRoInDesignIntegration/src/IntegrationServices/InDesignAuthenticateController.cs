@@ -54,12 +54,15 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
 
             var authenticationManager = Request.GetOwinContext().Authentication;  
 
-            // A new Identity context and user manager are built on every request.
+            // A new Identity context and user manager are built on every request and disposed
+            // once the user is found.
             var userDbContext = new IdentityDbContext<ApplicationUser>("EcfSqlConnection", throwIfV1Schema: false);  
             var userManager = new UserManager<ApplicationUser>(new UserStore<ApplicationUser>(userDbContext));  
             // Find returns null for an unknown user name or a wrong password, and both cases lead
             // to the same 401 response.
             var user = userManager.Find(userName, passWord);
+            userManager.Dispose();
+            userDbContext.Dispose();
 
             if (user != null)
             {

@@ -800,7 +800,7 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
                             {
                                 streamData = imgData.BinaryData.OpenRead();
 
-                                HttpResponseMessage result2 = new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(imgData.BinaryData.OpenRead()) };
+                                HttpResponseMessage result2 = new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(streamData) };
                                 result2.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
                                 return result2;
                             }
@@ -813,15 +813,25 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
                             {
                                 System.IO.Directory.CreateDirectory(fileDir);
                             }
-                            // File.Create overwrites any existing file. The downloaded bytes go to
-                            // disk first, and the same memory stream is then reused for the
+                            // The downloaded bytes go to a file of this request's own first, which
+                            // then takes the cache name unless another request has already put
+                            // the same image there. The same memory stream is then reused for the
                             // response.
-                            FileStream fileStream = System.IO.File.Create(newImageFileName);
+                            string tempImageFileName = newImageFileName + "." + Guid.NewGuid().ToString("N");
+                            FileStream fileStream = System.IO.File.Create(tempImageFileName);
                             if (fileStream != null)
                             {
                                 streamData.Seek(0, SeekOrigin.Begin);
                                 streamData.CopyTo(fileStream);
                                 fileStream.Close();
+                            }
+                            try
+                            {
+                                System.IO.File.Move(tempImageFileName, newImageFileName);
+                            }
+                            catch (IOException)
+                            {
+                                System.IO.File.Delete(tempImageFileName);
                             }
                             // This rewind is required because CopyTo left the position at the end;
                             // without it the response body would be empty.
@@ -838,7 +848,7 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
                             // Same result as the failed-download path: original bytes, no cache
                             // write.
                             Stream streamData = imgData.BinaryData.OpenRead();
-                            HttpResponseMessage result = new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(imgData.BinaryData.OpenRead()) };
+                            HttpResponseMessage result = new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(streamData) };
                             result.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
                             return result;
                         }

@@ -14,13 +14,14 @@ namespace CyveRo.InDesignIntegration.Models
         {
             get
             {
-                if (CacheManager.Get(_versionCacheKey) == null)
+                var version = CacheManager.Get(_versionCacheKey);
+                if (version == null)
                 {
                     var guid = Guid.NewGuid().ToString();
                     CacheManager.Insert(_versionCacheKey, guid);
                     return guid;
                 }
-                return CacheManager.Get(_versionCacheKey).ToString();
+                return version.ToString();
             }
             private set
             {

@@ -49,6 +49,7 @@ namespace CyveRo.InDesignIntegration.Repositories
         /// life of this singleton, so later calls never look the folder up again.
         /// </summary>
         private ContentFolder _IndesignClouldFolder;
+        private readonly object _folderLock = new object();
         private IContentRepository _contentRepository;
 
         public static InDesignClouldRepository Instance
@@ -73,9 +74,12 @@ namespace CyveRo.InDesignIntegration.Repositories
                 // Looks the folder up by its configured name and creates it only when the lookup
                 // returns null, so the first caller on a fresh site also publishes the folder.
                 // Every child-folder method goes through this property.
-                return
-                    _IndesignClouldFolder ??
-                    (_IndesignClouldFolder = GetIndesignClouldFolder() ?? CreateIndesignClouldFolder());
+                lock (_folderLock)
+                {
+                    return
+                        _IndesignClouldFolder ??
+                        (_IndesignClouldFolder = GetIndesignClouldFolder() ?? CreateIndesignClouldFolder());
+                }
             }
         }
 
@@ -196,10 +200,10 @@ namespace CyveRo.InDesignIntegration.Repositories
                 existedTemplateFile.Name = templateName;
 
                 // The buffer is sized from Length, so the stream must support seeking; for
-                // example, a 2048-byte upload gives a 2048-byte buffer filled by one Read call.
+                // example, a 2048-byte upload gives a 2048-byte buffer filled from the stream.
                 var bytes = new byte[inputStream.Length];
                 int numBytes = bytes.Length;
-                inputStream.Read(bytes, 0, numBytes);
+                inputStream.CopyTo(new MemoryStream(bytes));
                 // The caller's stream is closed here, before the empty check, so it cannot be
                 // reused after this call on any path that reaches this line.
                 inputStream.Close();
@@ -443,7 +447,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 // stream is closed before the empty check.
                 var bytes = new byte[inputStream.Length];
                 int numBytes = bytes.Length;
-                inputStream.Read(bytes, 0, numBytes);
+                inputStream.CopyTo(new MemoryStream(bytes));
                 inputStream.Close();
 
                 // Empty input returns null, leaving the stored module and its name unchanged.
@@ -529,11 +533,10 @@ namespace CyveRo.InDesignIntegration.Repositories
                 //Updating media title
                 mediaFile.Name = libraryName;
 
-                // Reads the whole seekable stream in one call, then closes it before checking for
-                // zero length.
+                // Reads the whole seekable stream, then closes it before checking for zero length.
                 var bytes = new byte[inputStream.Length];
                 int numBytes = bytes.Length;
-                inputStream.Read(bytes, 0, numBytes);
+                inputStream.CopyTo(new MemoryStream(bytes));
                 inputStream.Close();
 
                 // A zero-byte stream returns null without saving, so an earlier library upload is
@@ -634,8 +637,12 @@ namespace CyveRo.InDesignIntegration.Repositories
             var localContentLoader = ServiceLocator.Current.GetInstance<IContentRepository>();
 
             // issueNo is parsed as a content reference string, for example "42" or "42_7" with a
-            // version part.
-            ContentReference issueRef = new ContentReference(issueNo);
+            // version part; a string that does not parse returns null.
+            ContentReference issueRef;
+            if (!ContentReference.TryParse(issueNo, out issueRef))
+            {
+                return null;
+            }
             // The referenced content must be a SubjectPage. Any other type returns null before a
             // folder or blob is created.
             SubjectPage subject = localContentLoader.Get<IContent>(issueRef) as SubjectPage;
@@ -676,7 +683,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 // before the zero-length check.
                 var bytes = new byte[inputStream.Length];
                 int numBytes = bytes.Length;
-                inputStream.Read(bytes, 0, numBytes);
+                inputStream.CopyTo(new MemoryStream(bytes));
                 inputStream.Close();
 
                 // Empty input returns null with nothing saved and no flip book built.

@@ -396,9 +396,10 @@ namespace CyveRo.InDesignIntegration.Repositories
                     {
                         PrintingPropertyAttribute chanel;
                         // A field that exists but has no printing-channel attribute gets a message
-                        // while its Editable value is left as the caller sent it.
+                        // and is not editable.
                         if (!prop.IsPrintingChannelProperty(out chanel))
                         {
+                            item.Editable = false;
                             errMessageBuilder.AppendLineIfNotEmpty(string.Format("The field \"{0}\" of content \"{1}\" on site \"{2}\" is not come from printing channel",
                                 fieldName, contentId, siteId));
                         }
@@ -1751,10 +1752,10 @@ namespace CyveRo.InDesignIntegration.Repositories
                             }
                             else if (prop.PropertyValueType == typeof(XhtmlString) || prop.PropertyValueType == typeof(string))
                             {
-                                // Both strings and rich text get 0x2028 replaced by a newline,
-                                // then every newline by "<br/>", so plain strings also receive
-                                // HTML line breaks here.
-                                prop.Value = contentProp.PropertyValue != null ? contentProp.PropertyValue.Replace(Convert.ToChar(0x2028), '\n').Replace("\n", "<br/>") : contentProp.PropertyValue;
+                                // Both strings and rich text get 0x2028 replaced by a newline; only
+                                // rich text then gets every newline as "<br/>".
+                                var value = contentProp.PropertyValue != null ? contentProp.PropertyValue.Replace(Convert.ToChar(0x2028), '\n') : contentProp.PropertyValue;
+                                prop.Value = value != null && prop.PropertyValueType == typeof(XhtmlString) ? value.Replace("\n", "<br/>") : value;
                             }
                             else
                             {
@@ -1884,7 +1885,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                                         ContentId = xmlReader.GetAttribute("contentId"),
                                         ContentType = xmlReader.GetAttribute("contentTypeName"),
                                         ContentName = xmlReader.GetAttribute("contentName"),
-                                        LangID = xmlReader.GetAttribute("lang"),
+                                        LangID = xmlReader.GetAttribute("langID"),
                                         Properties = new List<ContentProperty>()
                                     };
                                     // The inner reader wraps the outer one, so both share one
@@ -1906,7 +1907,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                                                 {
                                                     break;
                                                 }
-                                                // continueRead is false only right after an empty
+                                                // continueRead is false only right after a
                                                 // rich-text value, and then the node the reader
                                                 // already moved to is examined without reading past
                                                 // it.
@@ -1944,6 +1945,8 @@ namespace CyveRo.InDesignIntegration.Repositories
                                                                 // and newlines turned into "<br/>" before the parser
                                                                 // converts it back to XHTML.
                                                                 var valueReader = propReader.ReadInnerXml().Replace(Convert.ToChar(0x2028).ToString() ?? "", "<br/>").Replace(Convert.ToChar(0x2029).ToString() ?? "", "<br/>").Replace("\n", "<br/>");
+                                                                // ReadInnerXml has already moved the reader past the element.
+                                                                continueRead = false;
                                                                 if (!string.IsNullOrEmpty(valueReader))
                                                                 {
                                                                     var parser = new InDesignXmlHtmlParser();
@@ -1992,7 +1995,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             properties = new Dictionary<string, CellTemplateData>();
             var result = new StringBuilder();
             // The margin is written with a "px" suffix, taken directly from the template.
-            result.Append(string.Format("<layout margin=\"{0}px\">", printTemplate.Margin));
+            result.Append(string.Format(CultureInfo.InvariantCulture, "<layout margin=\"{0}px\">", printTemplate.Margin));
             if (printTemplate.Rows != null && printTemplate.Rows.Any())
             {
                 foreach (var row in printTemplate.Rows)
@@ -2017,7 +2020,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                             var calWidth = Math.Round(100f * ((float)cell.Width / 12), 4);
                             // Height is the cell's percent of the row's height, e.g. cell 50 in
                             // row 80 gives 40; cells without a property get an empty tagName.
-                            result.Append(string.Format("<div width=\"{0}%\" align=\"{1}\" height=\"{2}%\" tagName=\"{3}\" textColumns=\"{4}\"></div>"
+                            result.Append(string.Format(CultureInfo.InvariantCulture, "<div width=\"{0}%\" align=\"{1}\" height=\"{2}%\" tagName=\"{3}\" textColumns=\"{4}\"></div>"
                                                         , calWidth
                                                         , cell.Align
                                                         , (cell.Height * row.Height / 100f)
@@ -2108,6 +2111,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                             writer.WriteAttributeString("contentId", NamingUtils.CombineContentIdWithCurrentSiteId(currentSiteId, pageData.ContentLink.ID.ToString(CultureInfo.InvariantCulture)));
                             writer.WriteAttributeString("contentTypeName", pageData.PageTypeName);
                             writer.WriteAttributeString("contentName", pageData.Name);
+                            writer.WriteAttributeString("langID", pageData.LanguageID);
 
                             // The reader walks the file node by node; non-element nodes and the
                             // old content start tag are only read past.

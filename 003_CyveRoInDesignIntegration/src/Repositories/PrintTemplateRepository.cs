@@ -79,7 +79,7 @@ namespace CyveRo.InDesignIntegration.Repositories
 
         /// <summary>
         /// Matches by TemplateName, not by Identity. It returns false when no record has that name
-        /// and true after deleting the first match.
+        /// and true after deleting the first match with its rows and their cells.
         /// </summary>
         public bool DeletePrintTemplateData(PrintTemplateData data)
         {
@@ -88,6 +88,13 @@ namespace CyveRo.InDesignIntegration.Repositories
                 var result = store.Find<PrintTemplateData>("TemplateName", data.TemplateName).FirstOrDefault();
                 if (result != null)
                 {
+                    if (result.Rows != null && result.Rows.Any())
+                    {
+                        foreach (var row in result.Rows)
+                        {
+                            DeleteRowTemplateData(row);
+                        }
+                    }
                     store.Delete(result);
                     return true;
                 }

@@ -36,6 +36,7 @@ namespace CyveRo.InDesignIntegration.Repositories
         private IContentRepository _contentRepository;
         private IInDesignContentRepository _inDesignContentRepository;
         private static PrintingCloudRepository _instance;
+        private readonly object _folderLock = new object();
         public static PrintingCloudRepository Instance
         {
             get { return _instance ?? (_instance = new PrintingCloudRepository()); }
@@ -46,11 +47,14 @@ namespace CyveRo.InDesignIntegration.Repositories
         {
             get
             {
-                if (_indesignCloudFolder == null)
+                lock (_folderLock)
                 {
-                    _indesignCloudFolder = GetIndesignCloudFolder() ?? CreateIndesignCloudFolder();
+                    if (_indesignCloudFolder == null)
+                    {
+                        _indesignCloudFolder = GetIndesignCloudFolder() ?? CreateIndesignCloudFolder();
+                    }
+                    return _indesignCloudFolder;
                 }
-                return _indesignCloudFolder;
             }
         }
 
@@ -121,7 +125,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             {
                 var newData = new byte[inputStream.Length];
                 var length = newData.Length;
-                inputStream.Read(newData, 0, length);
+                inputStream.CopyTo(new MemoryStream(newData));
                 inputStream.Close();
 
                 if (newData.Length == 0)
@@ -210,7 +214,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             {
                 var newData = new byte[inputStream.Length];
                 var length = newData.Length;
-                inputStream.Read(newData, 0, length);
+                inputStream.CopyTo(new MemoryStream(newData));
                 inputStream.Close();
 
                 if (newData.Length == 0)
@@ -427,7 +431,7 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                     var newData = new byte[inputStream.Length];
                     var length = newData.Length;
-                    inputStream.Read(newData, 0, length);
+                    inputStream.CopyTo(new MemoryStream(newData));
                     inputStream.Close();
 
                     if (newData.Length == 0)
@@ -677,7 +681,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             {
                 var newData = new byte[inputStream.Length];
                 var length = newData.Length;
-                inputStream.Read(newData, 0, length);
+                inputStream.CopyTo(new MemoryStream(newData));
                 inputStream.Close();
 
                 if (newData.Length == 0)
@@ -782,7 +786,7 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var newData = new byte[inputStream.Length];
                 var length = newData.Length;
-                inputStream.Read(newData, 0, length);
+                inputStream.CopyTo(new MemoryStream(newData));
                 inputStream.Close();
 
                 if (newData.Length == 0)
@@ -1083,6 +1087,8 @@ namespace CyveRo.InDesignIntegration.Repositories
                 catch (Exception e)
                 {
                     LogManager.GetLogger(typeof(PrintingCloudRepository)).Error(e);
+                    errorMessage = e.Message;
+                    return false;
                 }
             }
             else
@@ -1292,7 +1298,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             }
             Directory.CreateDirectory(folderForContent);
 
-            var mediaFilePath = Path.Combine(folderForContent, printFile.Name);
+            var mediaFilePath = Path.Combine(folderForContent, Path.GetFileName(printFile.Name));
             FileUtils.CopyMediaFileToPhysicalFile(mediaFilePath, printFile);
 
             bool result = PublishFippingBookUtils.MakeFippingBookFromPdfFile(mediaFilePath, folderForContent, printFile.Name);
@@ -1338,12 +1344,12 @@ namespace CyveRo.InDesignIntegration.Repositories
 
         private String MakeThumbnailUrl(ImageData imageData)
         {
-            return String.Format("/thumbnails/{0}_{1}", imageData.ContentGuid.ToString().Replace('-', '_'), imageData.Changed.ToString("yyyy_MM_dd_hh_mm_ss"));
+            return String.Format("/thumbnails/{0}_{1}", imageData.ContentGuid.ToString().Replace('-', '_'), imageData.Changed.ToString("yyyy_MM_dd_HH_mm_ss"));
         }
 
         private String MakePreviewUrl(ImageData imageData)
         {
-            return String.Format("/preview/{0}_{1}", imageData.ContentGuid.ToString().Replace('-', '_'), imageData.Changed.ToString("yyyy_MM_dd_hh_mm_ss"));
+            return String.Format("/preview/{0}_{1}", imageData.ContentGuid.ToString().Replace('-', '_'), imageData.Changed.ToString("yyyy_MM_dd_HH_mm_ss"));
         }
 
         #endregion
@@ -1516,7 +1522,7 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var newData = new byte[inputStream.Length];
                 var length = newData.Length;
-                inputStream.Read(newData, 0, length);
+                inputStream.CopyTo(new MemoryStream(newData));
                 inputStream.Close();
 
                 if (newData.Length == 0)
@@ -1608,7 +1614,7 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var newData = new byte[inputStream.Length];
                 var length = newData.Length;
-                inputStream.Read(newData, 0, length);
+                inputStream.CopyTo(new MemoryStream(newData));
                 inputStream.Close();
 
                 if (newData.Length == 0)
@@ -1700,7 +1706,7 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var newData = new byte[inputStream.Length];
                 var length = newData.Length;
-                inputStream.Read(newData, 0, length);
+                inputStream.CopyTo(new MemoryStream(newData));
                 inputStream.Close();
 
                 if (newData.Length == 0)
@@ -1792,7 +1798,7 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var newData = new byte[inputStream.Length];
                 var length = newData.Length;
-                inputStream.Read(newData, 0, length);
+                inputStream.CopyTo(new MemoryStream(newData));
                 inputStream.Close();
 
                 if (newData.Length == 0)
@@ -1866,7 +1872,7 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var newData = new byte[inputStream.Length];
                 var length = newData.Length;
-                inputStream.Read(newData, 0, length);
+                inputStream.CopyTo(new MemoryStream(newData));
                 inputStream.Close();
 
                 if (newData.Length == 0)
@@ -1956,7 +1962,7 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var newData = new byte[inputStream.Length];
                 var length = newData.Length;
-                inputStream.Read(newData, 0, length);
+                inputStream.CopyTo(new MemoryStream(newData));
                 inputStream.Close();
 
                 if (newData.Length == 0)
@@ -2029,7 +2035,7 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var newData = new byte[inputStream.Length];
                 var length = newData.Length;
-                inputStream.Read(newData, 0, length);
+                inputStream.CopyTo(new MemoryStream(newData));
                 inputStream.Close();
 
                 if (newData.Length == 0)
@@ -2125,7 +2131,7 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var newData = new byte[inputStream.Length];
                 var length = newData.Length;
-                inputStream.Read(newData, 0, length);
+                inputStream.CopyTo(new MemoryStream(newData));
                 inputStream.Close();
 
                 if (newData.Length == 0)
@@ -2201,7 +2207,7 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var newData = new byte[inputStream.Length];
                 var length = newData.Length;
-                inputStream.Read(newData, 0, length);
+                inputStream.CopyTo(new MemoryStream(newData));
                 inputStream.Close();
 
                 if (newData.Length == 0)

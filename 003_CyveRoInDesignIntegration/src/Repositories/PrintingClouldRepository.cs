@@ -149,7 +149,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 // stream is closed here whatever the outcome, before the empty check.
                 byte[] binaryContent = new byte[inputStream.Length];
                 int numBytesToRead = binaryContent.Length;
-                inputStream.Read(binaryContent, 0, numBytesToRead);
+                inputStream.CopyTo(new MemoryStream(binaryContent));
                 inputStream.Close();
 
                 // A zero-length stream leads to no save at all and leaves errorMessage empty, even
@@ -301,7 +301,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                     moduleFile.Name = fileName;
                     byte[] binaryContent = new byte[inputStream.Length];
                     int numBytesToRead = binaryContent.Length;
-                    inputStream.Read(binaryContent, 0, numBytesToRead);
+                    inputStream.CopyTo(new MemoryStream(binaryContent));
                     inputStream.Close();
 
                     if (binaryContent.Length == 0)
@@ -417,7 +417,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             {
                 byte[] binaryContent = new byte[inputStream.Length];
                 int numBytesToRead = binaryContent.Length;
-                inputStream.Read(binaryContent, 0, numBytesToRead);
+                inputStream.CopyTo(new MemoryStream(binaryContent));
                 inputStream.Close();
 
                 if (binaryContent.Length == 0)
@@ -519,7 +519,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 idPrintFile.PublishedYear = publishedYear;
                 byte[] binaryContent = new byte[inputStream.Length];
                 int numBytesToRead = binaryContent.Length;
-                inputStream.Read(binaryContent, 0, numBytesToRead);
+                inputStream.CopyTo(new MemoryStream(binaryContent));
                 inputStream.Close();
 
                 if (binaryContent.Length == 0)

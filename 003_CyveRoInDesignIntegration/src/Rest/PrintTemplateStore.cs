@@ -6,6 +6,7 @@
  * built-in default group when the chosen one cannot be loaded.
  */
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Web.Mvc;
@@ -72,13 +73,13 @@ namespace CyveRo.InDesignIntegration.Rest
                 // Padding of half the margin goes on the wrapper and on every cell. Two
                 // neighbouring cells therefore leave a full margin between them, for example 10
                 // gives 5px on each side.
-                layout.Append(string.Format("<div class=\"row\" style=\"height: 100%;padding:{0}px;\">",
+                layout.Append(string.Format(CultureInfo.InvariantCulture, "<div class=\"row\" style=\"height: 100%;padding:{0}px;\">",
                     printTemplate.Margin / 2f));
                 foreach (var row in printTemplate.Rows)
                 {
                     // Row height is written as a percentage of the wrapper, taken directly from
                     // row.Height.
-                    layout.Append(string.Format("<div class=\"row row-template-area\" style=\"height: {0}%;\">",
+                    layout.Append(string.Format(CultureInfo.InvariantCulture, "<div class=\"row row-template-area\" style=\"height: {0}%;\">",
                         row.Height));
                     if (row.Cells != null && row.Cells.Any())
                     {
@@ -87,7 +88,7 @@ namespace CyveRo.InDesignIntegration.Rest
                             // Width is the cell's width cast to int and taken as twelfths of the
                             // row. For example, 4 gives Math.Round(4 * 100 / 12, 4) = 33.3333%,
                             // and 12 gives 100%.
-                            layout.Append(string.Format(
+                            layout.Append(string.Format(CultureInfo.InvariantCulture,
                                 "<div style=\"height:{0}%;padding:{1}px;width:{2}%;\" class=\"row cell-area\">",
                                 cell.Height, printTemplate.Margin / 2f, Math.Round((int)cell.Width * 100f / 12f, 4)));
 
@@ -114,6 +115,7 @@ namespace CyveRo.InDesignIntegration.Rest
                     }
                     layout.Append(string.Format("</div>"));
                 }
+                layout.Append(string.Format("</div>"));
             }
             return layout.ToString();
         }

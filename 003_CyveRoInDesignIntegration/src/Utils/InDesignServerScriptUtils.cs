@@ -162,9 +162,8 @@ namespace CyveRo.InDesignIntegration.Utils
             // Page index and size are both 0, and only the out total is read, so the call serves
             // as an existence check.
             myUIUserProvider.FindUsersByName(userName, 0, 0, out totalRecords);
-            // When the user is not found, creation is attempted and this branch always returns an
-            // empty string, whether or not creation succeeded. The name is returned only when the
-            // user already existed.
+            // When the user is not found, creation is attempted and this branch returns the name
+            // only when creation succeeded, otherwise an empty string.
             if (totalRecords == 0)
             {
                 //Create user
@@ -182,7 +181,7 @@ namespace CyveRo.InDesignIntegration.Utils
                     myUIRoleProvider.AddUserToRoles(userName, new[] { "Administrators" });
                 }
 
-                return userName = string.Empty;
+                return status == UIUserCreateStatus.Success ? userName : string.Empty;
             }
 
             return userName;

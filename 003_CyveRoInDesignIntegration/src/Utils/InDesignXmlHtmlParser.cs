@@ -126,19 +126,16 @@ namespace CyveRo.InDesignIntegration.Utils
                                 string xhtmlTagLowerCasse = xmlParserMapping[xmlTagLowerCase];
                                 if (!string.IsNullOrEmpty(xhtmlTagLowerCasse))
                                 {
-                                    // For names starting with bold or italic, the second
-                                    // underscore-separated segment, when present, becomes the tag
-                                    // name instead of the mapped one; a name with no second
-                                    // segment uses the mapping.
+                                    // Names starting with bold or italic take the mapped tag name;
+                                    // the segments after the first underscore are the page id and
+                                    // counter added in the forward direction.
                                     if (node.OriginalName.ToLowerInvariant().StartsWith("bold"))
                                     {
-                                        string[] temp = node.OriginalName.ToLowerInvariant().Split(new string[] { "_" }, StringSplitOptions.RemoveEmptyEntries);
-                                        node.Name = temp.Length >= 2 ? temp[1] : xhtmlTagLowerCasse;
+                                        node.Name = xhtmlTagLowerCasse;
                                     }
                                     else if (node.OriginalName.ToLowerInvariant().StartsWith("italic"))
                                     {
-                                        string[] temp = node.OriginalName.ToLowerInvariant().Split(new string[] { "_" }, StringSplitOptions.RemoveEmptyEntries);
-                                        node.Name = temp.Length >= 2 ? temp[1] : xhtmlTagLowerCasse;
+                                        node.Name = xhtmlTagLowerCasse;
                                     }
                                     else if (node.OriginalName.ToLowerInvariant().StartsWith("entry"))
                                     {
@@ -178,13 +175,14 @@ namespace CyveRo.InDesignIntegration.Utils
                                                 node.Attributes.Add("colspan", (colEnd - colStart + 1).ToString(System.Globalization.CultureInfo.InvariantCulture));
                                             }
 
-                                            // morerows was written from the original rowspan
-                                            // value, so it is copied back unchanged.
+                                            // morerows counts the rows after the cell's own, so
+                                            // rowspan is one more.
                                             if (node.Attributes["morerows"] != null)
                                             {
-                                                string moreRows = node.Attributes["morerows"].Value;
+                                                int moreRows;
+                                                int.TryParse(node.Attributes["morerows"].Value, out moreRows);
                                                 node.Attributes.Remove("morerows");
-                                                node.Attributes.Add("rowspan", moreRows);
+                                                node.Attributes.Add("rowspan", (moreRows + 1).ToString(System.Globalization.CultureInfo.InvariantCulture));
                                             }
                                         }
 
@@ -344,7 +342,7 @@ namespace CyveRo.InDesignIntegration.Utils
                                 if (node.OriginalName == "br")
                                 {
                                     HtmlNode previousNode = node.PreviousSibling;
-                                    if (previousNode != null && (previousNode.NodeType == HtmlNodeType.Text || HtmlNode.IsCDataElement(previousNode.OriginalName)))
+                                    if (previousNode != null && (previousNode.NodeType == HtmlNodeType.Text || HtmlNode.IsCDataElement(previousNode.OriginalName)) && !needRemoveNodes.Contains(previousNode))
                                     {
                                         needRemoveNodes.Add(node);
                                     }
@@ -621,6 +619,12 @@ namespace CyveRo.InDesignIntegration.Utils
                     }
                     else
                     {
+                        // A name already taken by another property's merged style gets the
+                        // property name in front, as custom style names have.
+                        if (styleDefinitions.ContainsKey(mergeStyle.Name))
+                        {
+                            mergeStyle.Name = string.Format("{0}_{1}", sourcePropertyName, mergeStyle.Name);
+                        }
                         styleName = mergeStyle.Name;
                         styleDefinitions.Add(mergeStyle.Name, mergeStyle);
                         definedStyleMap.Add(definedStyleInfo, mergeStyle.Name);
@@ -679,11 +683,12 @@ namespace CyveRo.InDesignIntegration.Utils
                         int colSpan = 0;
                         int.TryParse(node.Attributes["colspan"].Value, out colSpan);
                         colSpan = colSpan > 0 ? colSpan : 1;
-                        // The column position is the cell's index among its td and th siblings, so
-                        // the third cell with colspan 2 gets namest c3 and nameend c4. A colspan
-                        // that does not parse or is not positive counts as 1, and the colspan
-                        // attribute itself stays on the node.
-                        int index = node.ParentNode.ChildNodes.Where(c => c.OriginalName.ToLowerInvariant() == "th" || c.OriginalName.ToLowerInvariant() == "td").ToList().IndexOf(node);
+                        // The column position is the cell's index among its td and th siblings,
+                        // counting those already renamed to the target name, so the third cell
+                        // with colspan 2 gets namest c3 and nameend c4. A colspan that does not
+                        // parse or is not positive counts as 1, and the colspan attribute itself
+                        // stays on the node.
+                        int index = node.ParentNode.ChildNodes.Where(c => c.OriginalName.ToLowerInvariant() == "th" || c.OriginalName.ToLowerInvariant() == "td" || c.OriginalName == parserTag.TargetTagName).ToList().IndexOf(node);
                         if (index > -1)
                         {
                             node.Attributes.Add("namest", "c" + (index + 1));
@@ -691,14 +696,15 @@ namespace CyveRo.InDesignIntegration.Utils
                         }
                     }
 
-                    // morerows carries the rowspan value itself, defaulting to 1 when it does not
-                    // parse or is not positive; ParseXmlNodes copies it back to rowspan.
+                    // morerows carries the rows the cell spans after its own, the rowspan less
+                    // one, with a rowspan that does not parse or is not positive counting as 1;
+                    // ParseXmlNodes turns it back into rowspan.
                     if (node.Attributes["rowspan"] != null)
                     {
                         int rowSpan = 0;
                         int.TryParse(node.Attributes["rowspan"].Value, out rowSpan);
                         rowSpan = rowSpan > 0 ? rowSpan : 1;
-                        node.Attributes.Add("morerows", (rowSpan.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+                        node.Attributes.Add("morerows", ((rowSpan - 1).ToString(System.Globalization.CultureInfo.InvariantCulture)));
                     }
                 }
             }
@@ -748,7 +754,7 @@ namespace CyveRo.InDesignIntegration.Utils
                 double colWith = tableDefaultWidth / cols;
                 for (int i = 0; i < cols; i++)
                 {
-                    tgroup.AppendChild(HtmlNode.CreateNode(string.Format(@"<colspec colname=""c{0}"" colwidth=""{1}pt""></colspec>", i + 1, colWith)));
+                    tgroup.AppendChild(HtmlNode.CreateNode(string.Format(System.Globalization.CultureInfo.InvariantCulture, @"<colspec colname=""c{0}"" colwidth=""{1}pt""></colspec>", i + 1, colWith)));
                 }
             }
             // The converted children are cloned into tgroup before the originals are cleared, so
@@ -832,7 +838,7 @@ namespace CyveRo.InDesignIntegration.Utils
             }
             else  //normal or others
             {
-                fontStyleBuilder.Append("Regular");
+                fontStyleBuilder.Append(" Regular");
             }
 
             return fontStyleBuilder.ToString().Trim();

@@ -59,6 +59,7 @@ namespace CyveRo.InDesignIntegration.Utils
                 proc.WaitForExit();
 
                 int exitCode = proc.ExitCode;
+                proc.Dispose();
                 var returnResult = exitCode == 1;
                 // Codes 2 to 8 are logged as warnings with a reason. Any other code, such as 0 or
                 // 9, logs nothing and still returns false.
