@@ -1947,16 +1947,12 @@ namespace CyveRo.InDesignIntegration.Repositories
                                                                 var valueReader = propReader.ReadInnerXml().Replace(Convert.ToChar(0x2028).ToString() ?? "", "<br/>").Replace(Convert.ToChar(0x2029).ToString() ?? "", "<br/>").Replace("\n", "<br/>");
                                                                 // ReadInnerXml has already moved the reader past the element.
                                                                 continueRead = false;
+                                                                // With an empty inner value, the property is still
+                                                                // added with a null value.
                                                                 if (!string.IsNullOrEmpty(valueReader))
                                                                 {
                                                                     var parser = new InDesignXmlHtmlParser();
                                                                     prop.PropertyValue = parser.ParseXmlToXhtml(valueReader);
-                                                                }
-                                                                else
-                                                                {
-                                                                    // With an empty inner value, the property is still
-                                                                    // added with a null value.
-                                                                    continueRead = false;
                                                                 }
                                                             }
                                                             else

@@ -129,11 +129,7 @@ namespace CyveRo.InDesignIntegration.Utils
                                     // Names starting with bold or italic take the mapped tag name;
                                     // the segments after the first underscore are the page id and
                                     // counter added in the forward direction.
-                                    if (node.OriginalName.ToLowerInvariant().StartsWith("bold"))
-                                    {
-                                        node.Name = xhtmlTagLowerCasse;
-                                    }
-                                    else if (node.OriginalName.ToLowerInvariant().StartsWith("italic"))
+                                    if (node.OriginalName.ToLowerInvariant().StartsWith("bold") || node.OriginalName.ToLowerInvariant().StartsWith("italic"))
                                     {
                                         node.Name = xhtmlTagLowerCasse;
                                     }
