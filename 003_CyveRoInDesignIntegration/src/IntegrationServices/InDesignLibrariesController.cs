@@ -762,8 +762,8 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
                                     // and its root about 3.4641, giving w = 1155 and h = 866 after
                                     // rounding, about 1,000,230 pixels.
                                     var resizeFilter = Math.Sqrt((double)imgPixelLength / (double)configuredPixelLength);
-                                    w = (int)Math.Round(((double)imgWidth / resizeFilter)); //compress image by width
-                                    h = (int)Math.Round(((double)imgHeight / resizeFilter));
+                                    w = (int)Math.Round(imgWidth / resizeFilter); //compress image by width
+                                    h = (int)Math.Round(imgHeight / resizeFilter);
                                 }
 
                                 //Resize image with new dimension
@@ -800,9 +800,9 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
                             {
                                 streamData = imgData.BinaryData.OpenRead();
 
-                                HttpResponseMessage result2 = new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(streamData) };
-                                result2.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
-                                return result2;
+                                HttpResponseMessage originalImageResult = new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(streamData) };
+                                originalImageResult.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+                                return originalImageResult;
                             }
                            
                             // Save image to folder
@@ -917,7 +917,7 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
                 // Any exception here, such as the one GetValues raises when the header is absent,
                 // just leaves the header name empty.
                 fileName = NamingUtils.UTF32ToString(
-                    Request.Headers.GetValues("FileName").FirstOrDefault().ToString()
+                    Request.Headers.GetValues("FileName").FirstOrDefault()
                 );
             }
             catch (Exception)
@@ -1033,7 +1033,7 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
             try
             {
                 fileName = NamingUtils.UTF32ToString(
-                    Request.Headers.GetValues("FileName").FirstOrDefault().ToString()
+                    Request.Headers.GetValues("FileName").FirstOrDefault()
                 );
             }
             catch (Exception)
@@ -1108,7 +1108,7 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
             try
             {
                 fileName = NamingUtils.UTF32ToString(
-                    Request.Headers.GetValues("FileName").FirstOrDefault().ToString()
+                    Request.Headers.GetValues("FileName").FirstOrDefault()
                 );
             }
             catch (Exception)
@@ -1180,7 +1180,7 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
             try
             {
                 fileName = NamingUtils.UTF32ToString(
-                    Request.Headers.GetValues("FileName").FirstOrDefault().ToString()
+                    Request.Headers.GetValues("FileName").FirstOrDefault()
                 );
             }
             catch (Exception)
@@ -1251,7 +1251,7 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
             try
             {
                 fileName = NamingUtils.UTF32ToString(
-                    Request.Headers.GetValues("FileName").FirstOrDefault().ToString()
+                    Request.Headers.GetValues("FileName").FirstOrDefault()
                 );
             }
             catch (Exception)

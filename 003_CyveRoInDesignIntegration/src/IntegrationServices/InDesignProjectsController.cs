@@ -203,9 +203,9 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
             {
 
                 // A FileName header takes priority over the route segment. GetValues throws when
-                // the header is absent, and a null first value makes ToString throw, so both cases
-                // land in the catch and leave fileName empty.
-                fileName = NamingUtils.UTF32ToString(Request.Headers.GetValues("FileName").FirstOrDefault().ToString());
+                // the header is absent, and a null first value makes the decoding throw, so both
+                // cases land in the catch and leave fileName empty.
+                fileName = NamingUtils.UTF32ToString(Request.Headers.GetValues("FileName").FirstOrDefault());
             }
             catch (Exception)
             {
@@ -345,7 +345,7 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
                 // Same header-first name resolution as CreateDocumentFile: a missing or null
                 // FileName header is caught and leaves fileName empty, and the route segment is
                 // used instead.
-                fileName = NamingUtils.UTF32ToString(Request.Headers.GetValues("FileName").FirstOrDefault().ToString());
+                fileName = NamingUtils.UTF32ToString(Request.Headers.GetValues("FileName").FirstOrDefault());
             }
             catch (Exception)
             {

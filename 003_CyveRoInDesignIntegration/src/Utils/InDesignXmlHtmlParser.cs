@@ -119,7 +119,6 @@ namespace CyveRo.InDesignIntegration.Utils
                     switch (node.NodeType)
                     {
                         case HtmlNodeType.Element:
-                            HtmlAttribute styleAttribute = node.Attributes["style"];
                             string xmlTagLowerCase = node.OriginalName.Split(new string[] { "_" }, StringSplitOptions.RemoveEmptyEntries)[0].ToLowerInvariant();
                             if (xmlParserMapping.ContainsKey(xmlTagLowerCase))
                             {
@@ -344,7 +343,7 @@ namespace CyveRo.InDesignIntegration.Utils
                                     }
                                     else // ignore phần text bắt đầu bằng xuống hàng
                                     {
-                                        replaceNode = HtmlNode.CreateNode(string.Format("<noxhtml>\n</noxhtml>"));
+                                        replaceNode = HtmlNode.CreateNode("<noxhtml>\n</noxhtml>");
                                         parentNode.ReplaceChild(replaceNode, node);
                                     }
                                 }
@@ -460,8 +459,8 @@ namespace CyveRo.InDesignIntegration.Utils
         {
             // Both counters advance on every call, even when no new style or tag name is produced,
             // so suffixes within a run can skip numbers.
-            int styleIndent = ++customStyleCount;
-            int generatedTagIndent = ++generatedXMLTagCount;
+            int styleIndex = ++customStyleCount;
+            int generatedTagIndex = ++generatedXMLTagCount;
             node.Name = parserTag.TargetTagName + "_" + pageContentId;
             bool isParagraphStyle = defaultBreakedLineTargetTags.Contains(parserTag.TargetTagName.ToLowerInvariant());
 
@@ -480,10 +479,10 @@ namespace CyveRo.InDesignIntegration.Utils
             // removed, so rows and cells give no current style.
             if (parentNode != null && parentNode.HasAttributes)
             {
-                HtmlAttribute currentClassAttribute = parentNode.Attributes["style"];
-                if (currentClassAttribute != null && !string.IsNullOrEmpty(currentClassAttribute.Value))
+                HtmlAttribute parentStyleAttribute = parentNode.Attributes["style"];
+                if (parentStyleAttribute != null && !string.IsNullOrEmpty(parentStyleAttribute.Value))
                 {
-                    styleDefinitions.TryGetValue(currentClassAttribute.Value, out currentStyle);
+                    styleDefinitions.TryGetValue(parentStyleAttribute.Value, out currentStyle);
                 }
             }
 
@@ -493,7 +492,7 @@ namespace CyveRo.InDesignIntegration.Utils
                 // The parent's style is the base and the configured style overrides it.
                 // CombineStyle returns null when nothing is inherited from the parent, and the
                 // configured style is then used on its own.
-                mergeStyle = CombineStyle(currentStyle, originStyle, styleIndent, isParagraphStyle);
+                mergeStyle = CombineStyle(currentStyle, originStyle, styleIndex, isParagraphStyle);
             }
 
             string styleName;
@@ -516,22 +515,22 @@ namespace CyveRo.InDesignIntegration.Utils
                     // The copy's name joins the property name, the base style name and the
                     // counter, e.g. Body_Custom_Normal_5 for property Body, base Normal and count
                     // 5.
-                    customStyle.Name = string.Format("{0}_Custom_{1}_{2}",sourcePropertyName, mergeStyle.Name, styleIndent);
+                    customStyle.Name = string.Format("{0}_Custom_{1}_{2}",sourcePropertyName, mergeStyle.Name, styleIndex);
                 }
                 else if (originStyle != null)
                 {
                     customStyle = originStyle.Clone(!isParagraphStyle);
-                    customStyle.Name = string.Format("{0}_Custom_{1}_{2}", sourcePropertyName, originStyle.Name, styleIndent);
+                    customStyle.Name = string.Format("{0}_Custom_{1}_{2}", sourcePropertyName, originStyle.Name, styleIndex);
                 }
                 else if (currentStyle != null)
                 {
                     customStyle = currentStyle.Clone(!isParagraphStyle);
-                    customStyle.Name = string.Format("{0}_Custom_{1}_{2}", sourcePropertyName, currentStyle.Name, styleIndent);
+                    customStyle.Name = string.Format("{0}_Custom_{1}_{2}", sourcePropertyName, currentStyle.Name, styleIndex);
                 }
                 else
                 {
                     customStyle = new StyleDefinition();
-                    customStyle.Name = string.Format("{0}_Custom_Style_{1}", sourcePropertyName, styleIndent);
+                    customStyle.Name = string.Format("{0}_Custom_Style_{1}", sourcePropertyName, styleIndex);
                 }
 
                 string customStyleName = string.Empty;
@@ -643,7 +642,7 @@ namespace CyveRo.InDesignIntegration.Utils
                     string mapStyle = xmlTagStyleMap[node.Name];
                     if (mapStyle != styleName)
                     {
-                        node.Name = string.Format("{0}_{1}", node.Name, generatedTagIndent);
+                        node.Name = string.Format("{0}_{1}", node.Name, generatedTagIndex);
                         xmlTagStyleMap.Add(node.Name, styleName);
                     }
                 }
@@ -845,11 +844,11 @@ namespace CyveRo.InDesignIntegration.Utils
         /// where the child's value, read as a string, is empty. FontStyle is also merged word by
         /// word when both sides are set and neither is Regular. TextAlign is inherited only for
         /// paragraph styles. Returns null when nothing was inherited or merged; otherwise the name
-        /// gets the indent appended, e.g. Heading1_5.
+        /// gets the index appended, e.g. Heading1_5.
         /// </summary>
-        private static StyleDefinition CombineStyle(StyleDefinition parentStyle, StyleDefinition childStyle, int indent, bool isParagraphStyle)
+        private static StyleDefinition CombineStyle(StyleDefinition parentStyle, StyleDefinition childStyle, int index, bool isParagraphStyle)
         {
-            StyleDefinition sd = new StyleDefinition();
+            StyleDefinition combinedStyle = new StyleDefinition();
             bool isCombined = false;
             var properties = typeof(StyleDefinition).GetProperties();
             foreach (var property in properties)
@@ -857,13 +856,13 @@ namespace CyveRo.InDesignIntegration.Utils
                 string parentValue = property.GetValue(parentStyle) as string;
                 string childValue = property.GetValue(childStyle) as string;
                 //Character Style inherited from Paragraph Style, Paragraph Style inherited from Heading Style
-                property.SetValue(sd, childValue);
+                property.SetValue(combinedStyle, childValue);
                 if (property.Name == "FontStyle")
                 {
                     if (string.IsNullOrEmpty(childValue) && !string.IsNullOrEmpty(parentValue))
                     {
                         // childValue is empty => FontStyle = parentStyle.FontStyle
-                        property.SetValue(sd, parentValue);
+                        property.SetValue(combinedStyle, parentValue);
                         isCombined = true;
                     }
                     else
@@ -901,7 +900,7 @@ namespace CyveRo.InDesignIntegration.Utils
 
                                 if (isCombined)
                                 {
-                                    property.SetValue(sd, string.Join(" ", childStyleNames));
+                                    property.SetValue(combinedStyle, string.Join(" ", childStyleNames));
                                 }
                             }
                         }
@@ -911,7 +910,7 @@ namespace CyveRo.InDesignIntegration.Utils
                 {
                     if (isParagraphStyle && (string.IsNullOrEmpty(childValue) && !string.IsNullOrEmpty(parentValue)))
                     {
-                        property.SetValue(sd, parentValue);
+                        property.SetValue(combinedStyle, parentValue);
                         isCombined = true;
                     }
                 }
@@ -919,15 +918,15 @@ namespace CyveRo.InDesignIntegration.Utils
                 {
                     if (string.IsNullOrEmpty(childValue) && !string.IsNullOrEmpty(parentValue))
                     {                        
-                        property.SetValue(sd, parentValue);
+                        property.SetValue(combinedStyle, parentValue);
                         isCombined = true;
                     }
                 }
             }
             if (isCombined)
             {
-                sd.Name = string.Format("{0}_{1}", sd.Name, indent);
-                return sd;
+                combinedStyle.Name = string.Format("{0}_{1}", combinedStyle.Name, index);
+                return combinedStyle;
             }
             return null;
         }
@@ -1060,9 +1059,9 @@ namespace CyveRo.InDesignIntegration.Utils
                     writer.WriteProcessingInstruction("xml", "version=\"1.0\" encoding=\"" + node.OwnerDocument.Encoding.BodyName + "\"");
                     if (node.HasChildNodes)
                     {
-                        foreach (HtmlNode tmpnode in node.ChildNodes.Elements())
+                        foreach (HtmlNode childNode in node.ChildNodes.Elements())
                         {
-                            WriteNodeContentTo(tmpnode, writer);
+                            WriteNodeContentTo(childNode, writer);
                         }
                     }
                     break;
@@ -1109,8 +1108,7 @@ namespace CyveRo.InDesignIntegration.Utils
                 case HtmlNodeType.Text:
                     // WriteString escapes markup characters. Text reaching this case is what
                     // ParseHtmlNode left unwrapped, under unmapped or list elements.
-                    string html = ((HtmlTextNode)node).Text;
-                    writer.WriteString(html);
+                    writer.WriteString(((HtmlTextNode)node).Text);
                     break;
             }
         }

@@ -29,8 +29,7 @@ namespace CyveRo.InDesignIntegration.Utils
 
             try
             {
-                var appConfig = AppConfig.Instance;
-                var publisherFile = appConfig.FlippingBookPublisherPath;
+                var publisherFile = AppConfig.Instance.FlippingBookPublisherPath;
                 // Without a configured publisher path nothing is started, and the method returns
                 // false without logging anything.
                 if (string.IsNullOrEmpty(publisherFile))

@@ -91,8 +91,8 @@ namespace CyveRo.InDesignIntegration.Utils
 
                 }
             }
-            IEnumerable<ContentFolder> lstFolderCloud = contentRepository.GetChildren<ContentFolder>(folder.ContentLink);
-            foreach(ContentFolder item in lstFolderCloud)
+            IEnumerable<ContentFolder> subFolders = contentRepository.GetChildren<ContentFolder>(folder.ContentLink);
+            foreach(ContentFolder item in subFolders)
             {
                 // Subfolders are added as entries with no id or url, at the current prefix, ahead
                 // of their own contents.
@@ -110,7 +110,6 @@ namespace CyveRo.InDesignIntegration.Utils
                 GetScripts(ref lstScriptInfo, contentRepository,item, strSeparated);
                 strSeparated = strSeparated.Substring(0, strSeparated.Length- strSymbol.Length);
             }
-            return;
         }
 
     }

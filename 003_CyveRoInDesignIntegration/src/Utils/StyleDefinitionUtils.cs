@@ -21,8 +21,7 @@ namespace CyveRo.InDesignIntegration.Utils
         /// <returns></returns>
         public static string BuildStyleForColumnLayout(StyleDefinitionGroup styleDefinitionGroup, CellTemplateData cell)
         {
-            StringBuilder sb = new StringBuilder();
-            // Both the style name and the property type must be present, or the empty builder is
+            // Both the style name and the property type must be present, or an empty string is
             // returned.
             if (!string.IsNullOrEmpty(cell.StyleName)
             && !string.IsNullOrEmpty(cell.PropertyTypeName))
@@ -41,7 +40,7 @@ namespace CyveRo.InDesignIntegration.Utils
                     }
                 }
             }
-            return sb.ToString();
+            return string.Empty;
         }
 
         /// <summary>
