@@ -2,7 +2,7 @@
  * Exposes content operations under the "nisapi" route prefix, where every route carries a
  * {version} segment and the class attributes apply basic authentication and the add-on version
  * filter before any action runs. Each action hands the real work to IInDesignContentRepository,
- * and most first pass the incoming id through CheckValidContentId and then use the master content
+ * and most first pass the incoming id through CheckValidContentId and then use the pure content
  * id it yields. Failures usually come back as HTTP 200 with ErrorMessage set in a
  * ResponseContentMessage envelope, and only exceptions thrown while downloading or uploading
  * become 500 responses. Download streams an XML file that the repository writes to disk, while
@@ -119,12 +119,12 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
             if (string.IsNullOrEmpty(contentId))
                 return Request.CreateResponse(HttpStatusCode.OK, new ResponseContentMessage<string>() { ErrorMessage = "Content id is empty" });
 
-            string masterContentId, errorMessage;
+            string pureContentId, errorMessage;
             // The final flag is true for every single-item lookup and false only in
             // GetContentTree.
-            if (_inDesignContentRepository.CheckValidContentId(contentId, out masterContentId, out errorMessage, true))
+            if (_inDesignContentRepository.CheckValidContentId(contentId, out pureContentId, out errorMessage, true))
             {
-                var fieldDetailsResponse = _inDesignContentRepository.GetFieldDetails(masterContentId, lang, out errorMessage);
+                var fieldDetailsResponse = _inDesignContentRepository.GetFieldDetails(pureContentId, lang, out errorMessage);
                 return Request.CreateResponse(HttpStatusCode.OK, new ResponseContentMessage<List<FieldDetailsItem>>(fieldDetailsResponse) { ErrorMessage = errorMessage });
             }
 
@@ -136,8 +136,8 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
         [Route("{version}/contents/{contentId}/{lang}", Name = "GetContentDataAndResources"), AcceptVerbs("GET")]
         public HttpResponseMessage GetContentDataAndResources(string contentId, string lang)
         {
-            string masterContentId, errorMessage;
-            if (_inDesignContentRepository.CheckValidContentId(contentId, out masterContentId, out errorMessage, true))
+            string pureContentId, errorMessage;
+            if (_inDesignContentRepository.CheckValidContentId(contentId, out pureContentId, out errorMessage, true))
             {
                 try
                 {
@@ -145,7 +145,7 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
                     // On success the repository gives back the path of an export file on disk, and
                     // a false result falls through to the final 200 response with its
                     // errorMessage.
-                    if (_inDesignContentRepository.GetContentDataAndResourcesByXmlFormat(masterContentId, lang, out exportFile, out errorMessage))
+                    if (_inDesignContentRepository.GetContentDataAndResourcesByXmlFormat(pureContentId, lang, out exportFile, out errorMessage))
                     {
                         // The export file is opened for reading and streamed in the response body
                         // instead of being loaded into memory.
@@ -182,12 +182,12 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
         [Route("~/nisapi/{version}/{rootContentId}/{lang}/contents", Name = "GetContentTree"), AcceptVerbs("GET")]
         public HttpResponseMessage GetContentTree(string rootContentId, string lang)
         {
-            string masterContentId, errorMessage;
+            string pureContentId, errorMessage;
 
             // Unlike the other lookups, this validation passes false as the final flag.
-            if (_inDesignContentRepository.CheckValidContentId(rootContentId, out masterContentId, out errorMessage, false))
+            if (_inDesignContentRepository.CheckValidContentId(rootContentId, out pureContentId, out errorMessage, false))
             {
-                var contentOverview = _inDesignContentRepository.GetContentItems(masterContentId, lang, out errorMessage);
+                var contentOverview = _inDesignContentRepository.GetContentItems(pureContentId, lang, out errorMessage);
                 return Request.CreateResponse(HttpStatusCode.OK, new ResponseContentMessage<ContentListModel>(contentOverview) { ErrorMessage = errorMessage });
             }
 
@@ -201,10 +201,10 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
         [Route("{version}/contents/{contentId}/{lang}/{isGetFieldDetails:bool}", Name = "GetContentItem"), AcceptVerbs("GET")]
         public HttpResponseMessage GetContentItem(string contentId, string lang, bool isGetFieldDetails)
         {
-            string masterContentId, errorMessage;
-            if (_inDesignContentRepository.CheckValidContentId(contentId, out masterContentId, out errorMessage, true))
+            string pureContentId, errorMessage;
+            if (_inDesignContentRepository.CheckValidContentId(contentId, out pureContentId, out errorMessage, true))
             {
-                var contentItem = _inDesignContentRepository.GetContentItem(masterContentId, lang, isGetFieldDetails, out errorMessage);
+                var contentItem = _inDesignContentRepository.GetContentItem(pureContentId, lang, isGetFieldDetails, out errorMessage);
                 return Request.CreateResponse(HttpStatusCode.OK, new ResponseContentMessage<ContentItem>(contentItem) { ErrorMessage = errorMessage });
             }
 
@@ -242,8 +242,8 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
         [Route("{version}/contents/{contentId}", Name = "UpdateContentData"), AcceptVerbs("PUT")]
         public HttpResponseMessage UpdateContentData(string contentId)
         {
-            string masterContentId, errorMessage;
-            if (_inDesignContentRepository.CheckValidContentId(contentId, out masterContentId, out errorMessage, true))
+            string pureContentId, errorMessage;
+            if (_inDesignContentRepository.CheckValidContentId(contentId, out pureContentId, out errorMessage, true))
             {
                 // An empty body (ContentLength 0) goes to the else branch, which reports missing
                 // XML in Message rather than ErrorMessage.
@@ -276,7 +276,7 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
                         }
 
                         // update content data
-                        if (_inDesignContentRepository.UpdateContentDataFromXmlData(exportFile, masterContentId, out updatedInfo, out errorMessage))
+                        if (_inDesignContentRepository.UpdateContentDataFromXmlData(exportFile, pureContentId, out updatedInfo, out errorMessage))
                         {
                             return Request.CreateResponse(HttpStatusCode.OK, new ResponseContentMessage<string> { Message = updatedInfo });
                         }
@@ -292,7 +292,7 @@ namespace CyveRo.InDesignIntegration.IntegrationServices
                     // This branch reports the problem in Message and leaves ErrorMessage unset.
                     return Request.CreateResponse(HttpStatusCode.OK, new ResponseContentMessage<string>
                     {
-                        Message = string.Format("XML data to update content \"{0}\" at site \"{1}\" is null", masterContentId, _inDesignContentRepository.GetCurrentSiteId())
+                        Message = string.Format("XML data to update content \"{0}\" at site \"{1}\" is null", pureContentId, _inDesignContentRepository.GetCurrentSiteId())
                     });
                 }
             }

@@ -294,7 +294,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             var contentDatas = new Dictionary<string, ContentData>();
             // Holds the reqId keys for which the user's access level includes Edit; a missing key
             // means not editable.
-            var accesor = new Dictionary<string, bool>();
+            var editableContents = new Dictionary<string, bool>();
             // Languages already found disabled; later items in them are silently marked not
             // editable, so the message appears once per language.
             var disableLanguages = new List<string>();
@@ -374,9 +374,9 @@ namespace CyveRo.InDesignIntegration.Repositories
                     }
                     // Whether Edit is held is recorded once per key and reused for every field of
                     // that content and language.
-                    if (accessLevel.HasFlag(AccessLevel.Edit) && !accesor.ContainsKey(reqId))
+                    if (accessLevel.HasFlag(AccessLevel.Edit) && !editableContents.ContainsKey(reqId))
                     {
-                        accesor.Add(reqId, true);
+                        editableContents.Add(reqId, true);
                     }
                     contentDatas[reqId] = contentData;
                 }
@@ -410,7 +410,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                             // cached Edit right.
                             var isMasterLanguage = _defaultLanguageId.Equals(langPropId,
                                 StringComparison.InvariantCultureIgnoreCase);
-                            item.Editable = prop.IsEditable(isMasterLanguage) && accesor.ContainsKey(reqId);
+                            item.Editable = prop.IsEditable(isMasterLanguage) && editableContents.ContainsKey(reqId);
                         }
                     }
                 }
@@ -434,7 +434,7 @@ namespace CyveRo.InDesignIntegration.Repositories
         {
             var result = new List<FieldDetailsItem>();
             var contentDatas = new Dictionary<string, ContentData>();
-            var accesor = new Dictionary<string, bool>();
+            var editableContents = new Dictionary<string, bool>();
             var errMessageBuilder = new StringBuilder();
             var disableLanguages = new List<string>();
             // Resolution mirrors GetUpdatedFieldStates, but failing items are skipped rather than
@@ -504,9 +504,9 @@ namespace CyveRo.InDesignIntegration.Repositories
                             contentId, GetCurrentSiteId()));
                         continue;
                     }
-                    if (accessLevel.HasFlag(AccessLevel.Edit) && !accesor.ContainsKey(reqId))
+                    if (accessLevel.HasFlag(AccessLevel.Edit) && !editableContents.ContainsKey(reqId))
                     {
-                        accesor.Add(reqId, true);
+                        editableContents.Add(reqId, true);
                     }
                     contentDatas[reqId] = contentData;
                 }
@@ -528,12 +528,12 @@ namespace CyveRo.InDesignIntegration.Repositories
                         }
                         else
                         {
-                            // fieldValue1 is the stored value to send back, displayFieldValue what
-                            // the tool shows, fieldValue2 the tool's own value, and resFieldValue
-                            // the stored value used for the comparison.
-                            string fieldValue1 = string.Empty;
+                            // fieldValue is the stored value to send back, displayFieldValue what
+                            // the tool shows, toolFieldValue the tool's own value, and
+                            // resFieldValue the stored value used for the comparison.
+                            string fieldValue = string.Empty;
                             string displayFieldValue = string.Empty;
-                            string fieldValue2 = item.FieldValue;
+                            string toolFieldValue = item.FieldValue;
                             string resFieldValue = string.Empty;
                             if (prop.Value != null)
                             {
@@ -553,7 +553,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                                         {
                                             // Only ImageData targets produce a value; a link to
                                             // other content leaves the stored value empty.
-                                            fieldValue1 = resFieldValue = NamingUtils.CombineContentIdWithCurrentSiteId(siteId, imageData.ContentLink.ID.ToString(CultureInfo.InvariantCulture));
+                                            fieldValue = resFieldValue = NamingUtils.CombineContentIdWithCurrentSiteId(siteId, imageData.ContentLink.ID.ToString(CultureInfo.InvariantCulture));
                                             displayFieldValue = UrlResolver.Current.GetUrl(imageData.ContentLink);
                                         }
                                     }
@@ -564,7 +564,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                                     // matching what GetFieldDetails sends for XHTMLString fields.
                                     if (!string.IsNullOrEmpty(contentData[fieldName].ToString()))
                                     {
-                                        fieldValue1 = resFieldValue = contentData[fieldName].ToString().RemoveHtmlTags();
+                                        fieldValue = resFieldValue = contentData[fieldName].ToString().RemoveHtmlTags();
                                     }
                                 }
                                 else if (prop.PropertyValueType.FullName.Equals("ImageVault.EPiServer.MediaReference"))
@@ -592,14 +592,14 @@ namespace CyveRo.InDesignIntegration.Repositories
                                                     // through out parameters; on failure the media id is
                                                     // reported and the loop carries on with any later
                                                     // matching type.
-                                                    if (!typeInstance.TryToConvertMediaReferenceToUrl(prop, out fieldValue1, out displayFieldValue))
+                                                    if (!typeInstance.TryToConvertMediaReferenceToUrl(prop, out fieldValue, out displayFieldValue))
                                                     {
                                                         string mediaId = typeInstance.GetIdByPropertyData(prop);
                                                         errMessageBuilder.AppendLineIfNotEmpty(string.Format("Cannot convert image vault media {0} to url on the site {1}", mediaId, siteId));
                                                     }
                                                     else
                                                     {
-                                                        resFieldValue = fieldValue1;
+                                                        resFieldValue = fieldValue;
                                                         // Stops scanning exported types after the first
                                                         // successful conversion.
                                                         break;
@@ -622,14 +622,14 @@ namespace CyveRo.InDesignIntegration.Repositories
                                 else if (!string.IsNullOrEmpty(contentData[fieldName].ToString()))
                                 {
                                     // Every other type is compared by its ToString() form.
-                                    fieldValue1 = resFieldValue = contentData[fieldName].ToString();
+                                    fieldValue = resFieldValue = contentData[fieldName].ToString();
                                 }
                             }
                             // The comparison ignores case, so stored "Title" and tool value
                             // "title" count as unchanged and are not returned.
                             if (!string.IsNullOrEmpty(resFieldValue))
                             {
-                                if (!resFieldValue.Equals(fieldValue2, StringComparison.InvariantCultureIgnoreCase))
+                                if (!resFieldValue.Equals(toolFieldValue, StringComparison.InvariantCultureIgnoreCase))
                                 {
                                     var isMasterLanguage = _defaultLanguageId.Equals(langPropId,
                                         StringComparison.InvariantCultureIgnoreCase);
@@ -639,10 +639,10 @@ namespace CyveRo.InDesignIntegration.Repositories
                                     var fItem = new FieldDetailsItem
                                     {
                                         FieldId = item.FieldId,
-                                        FieldValue = fieldValue1,
+                                        FieldValue = fieldValue,
                                         DisplayFieldValue =  displayFieldValue,
                                         LanguageID = item.LanguageID,
-                                        Editable = prop.IsEditable(isMasterLanguage) && accesor.ContainsKey(reqId) 
+                                        Editable = prop.IsEditable(isMasterLanguage) && editableContents.ContainsKey(reqId) 
                                     };
                                     result.Add(fItem);
                                 }
@@ -659,7 +659,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                                     FieldValue = string.Empty,
                                     DisplayFieldValue = string.Empty,
                                     LanguageID = item.LanguageID,
-                                    Editable = prop.IsEditable(isMasterLanguage) && accesor.ContainsKey(reqId)
+                                    Editable = prop.IsEditable(isMasterLanguage) && editableContents.ContainsKey(reqId)
                                 };
                                 result.Add(fItem); 
                             }
@@ -927,11 +927,10 @@ namespace CyveRo.InDesignIntegration.Repositories
                 if (item.Value != null)
                 {
                     ContentReference savedContentRef;
-                    AppConfig config = AppConfig.Instance;
                     AccessLevel accessLevel;
                     // Publishes only when auto-publish is configured and the user holds Publish;
                     // otherwise the clone is checked in, leaving publishing to an editor.
-                    if(config.AutoPublish && (item.Value as IContent).HasAccessLevel(AccessLevel.Publish, out accessLevel))
+                    if(AppConfig.Instance.AutoPublish && (item.Value as IContent).HasAccessLevel(AccessLevel.Publish, out accessLevel))
                     {
                         // NoAccess asks for no access level at save time; the Edit and Publish
                         // checks above are the gates.
@@ -1098,11 +1097,11 @@ namespace CyveRo.InDesignIntegration.Repositories
                     field.FieldType = "ContentArea";
                     var areaProperty = property as PropertyContentArea;
                     var listContentItem = new List<ContentItem>();
-                    if (areaProperty != null && (areaProperty as PropertyData).Value != null)
+                    if (areaProperty != null && areaProperty.Value != null)
                     {
                         // FilteredItems is used, so the items listed are those left after the
                         // area's own filtering.
-                        var contentAreaItems = ((areaProperty as PropertyData).Value as ContentArea).FilteredItems;
+                        var contentAreaItems = (areaProperty.Value as ContentArea).FilteredItems;
                         if (contentAreaItems != null)
                         {
                             foreach (var areaItem in contentAreaItems)
@@ -1143,11 +1142,11 @@ namespace CyveRo.InDesignIntegration.Repositories
                             // An empty area leaves FieldValue unset rather than writing "[]".
                             if (listContentItem.Any())
                             {
-                                using (StringWriter r = new StringWriter())
+                                using (StringWriter stringWriter = new StringWriter())
                                 {
                                     var serializer = JsonSerializer.CreateDefault();
-                                    serializer.Serialize(r, listContentItem);
-                                    field.FieldValue = r.ToString();
+                                    serializer.Serialize(stringWriter, listContentItem);
+                                    field.FieldValue = stringWriter.ToString();
                                 }
                             }
                         }
@@ -1212,7 +1211,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 return false;
             }
             AccessLevel accessLevel;
-            if (!(currentPage as IContent).HasAccessLevel(AccessLevel.Read, out accessLevel))
+            if (!currentPage.HasAccessLevel(AccessLevel.Read, out accessLevel))
             {
                 errorMessage = string.Format("You don't have permission to read content data \"{0}\" on site \"{1}\"",
                                     contentId, GetCurrentSiteId());
@@ -1228,7 +1227,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             var folderPath = Path.Combine(tempPathFromServer, Guid.NewGuid().ToString());
             DirectoryInfo importFolder = Directory.CreateDirectory(folderPath);
             StringBuilder importFilePath = new StringBuilder(importFolder.FullName);
-            importFilePath.AppendFormat("\\Import.xml");
+            importFilePath.Append("\\Import.xml");
 
             Dictionary<string, string> styleMap;
             Dictionary<string, StyleDefinition> styleDefinitions;
@@ -1264,10 +1263,10 @@ namespace CyveRo.InDesignIntegration.Repositories
                         if (!string.IsNullOrEmpty(templateIdString))
                         {
                             var templateRepo = ServiceLocator.Current.GetInstance<IPrintTemplateRepository>();
-                            Identity tempId;
-                            if (Identity.TryParse(templateIdString, out tempId))
+                            Identity templateId;
+                            if (Identity.TryParse(templateIdString, out templateId))
                             {
-                                printTemplate = templateRepo.GetTemplateDataById(tempId);
+                                printTemplate = templateRepo.GetTemplateDataById(templateId);
                                 if (printTemplate != null)
                                 {
                                     // Rendering the layout also returns the property-name-to-cell
@@ -1372,9 +1371,9 @@ namespace CyveRo.InDesignIntegration.Repositories
                     // well-formed with one root element.
                     if (!string.IsNullOrEmpty(renderedLayout))
                     {
-                        var by = System.Text.Encoding.UTF8.GetBytes(renderedLayout);
-                        var mstream = new MemoryStream(by);
-                        var xmlReader = XmlReader.Create(mstream);
+                        var layoutBytes = System.Text.Encoding.UTF8.GetBytes(renderedLayout);
+                        var layoutStream = new MemoryStream(layoutBytes);
+                        var xmlReader = XmlReader.Create(layoutStream);
                         writer.WriteNode(xmlReader, false);
                     }
                     writer.WriteEndElement();
@@ -1540,14 +1539,13 @@ namespace CyveRo.InDesignIntegration.Repositories
                 AccessLevel accessLevel;
                 if (content.HasAccessLevel(AccessLevel.Read, out accessLevel))
                 {
-                    var contentItemShared = new ContentItem
+                    result = new ContentItem
                     {
                         ContentId = NamingUtils.CombineContentIdWithCurrentSiteId(GetCurrentSiteId(), content.ContentLink.ToString()),
                         ContentName = content.Name,
                         AccessLevel = (int)accessLevel,
                         HasLayout = false
                     };
-                    result = contentItemShared;
                     var contentAssetUsage = content.ContentLink.GetContentAsset();
                     if (!ContentReference.IsNullOrEmpty(contentAssetUsage))
                     {
@@ -1574,11 +1572,11 @@ namespace CyveRo.InDesignIntegration.Repositories
                         var resultFields = GetFieldDetails(contentId, lang, out errorMessage);
                         if (resultFields != null && resultFields.Any())
                         {
-                            using (StringWriter r = new StringWriter())
+                            using (StringWriter stringWriter = new StringWriter())
                             {
                                 var serializer = JsonSerializer.CreateDefault();
-                                serializer.Serialize(r, resultFields);
-                                result.FieldDetails = r.ToString();
+                                serializer.Serialize(stringWriter, resultFields);
+                                result.FieldDetails = stringWriter.ToString();
                             }
                         }
                     }
@@ -1617,14 +1615,13 @@ namespace CyveRo.InDesignIntegration.Repositories
                 AccessLevel accessLevel;
                 if (content.HasAccessLevel(AccessLevel.Read, out accessLevel))
                 {
-                    var contentItemShared = new ContentItem
+                    result = new ContentItem
                     {
                         ContentId = NamingUtils.CombineContentIdWithCurrentSiteId(GetCurrentSiteId(), content.ContentLink.ToString()),
                         ContentName = content.Name,
                         AccessLevel = (int)accessLevel,
                         HasLayout = false
                     };
-                    result = contentItemShared;
                     var contentAssetUsage = content.ContentLink.GetContentAsset();
                     if (!ContentReference.IsNullOrEmpty(contentAssetUsage))
                     {
@@ -1713,10 +1710,10 @@ namespace CyveRo.InDesignIntegration.Repositories
                                 // errorMessage holds the splitter's message and nothing is saved.
                                 if (NamingUtils.TryGetRealContentIdAndSiteId(contentProp.PropertyValue, out tempContentId, out tempSiteId, out errorMessage))
                                 {
-                                    ContentReference contentReq2;
-                                    if (tempSiteId.Equals(GetCurrentSiteId(), StringComparison.InvariantCultureIgnoreCase) && !string.IsNullOrEmpty(tempContentId) && ContentReference.TryParse(tempContentId, out contentReq2))
+                                    ContentReference imageContentReq;
+                                    if (tempSiteId.Equals(GetCurrentSiteId(), StringComparison.InvariantCultureIgnoreCase) && !string.IsNullOrEmpty(tempContentId) && ContentReference.TryParse(tempContentId, out imageContentReq))
                                     {
-                                        var imageData = ServiceLocator.Current.GetInstance<IContentRepository>().Get<IContent>(contentReq2) as ImageData;
+                                        var imageData = ServiceLocator.Current.GetInstance<IContentRepository>().Get<IContent>(imageContentReq) as ImageData;
                                         if (imageData != null)
                                         {
                                             prop.Value = imageData.ContentGuid.GetPermanentLinkUrl(".aspx").ToString();
@@ -1738,10 +1735,10 @@ namespace CyveRo.InDesignIntegration.Repositories
                                 string tempContentId;
                                 if (NamingUtils.TryGetRealContentIdAndSiteId(contentProp.PropertyValue, out tempContentId, out tempSiteId, out errorMessage))
                                 {
-                                    ContentReference contentReq2;
-                                    if (tempSiteId.Equals(GetCurrentSiteId(), StringComparison.InvariantCultureIgnoreCase) && !string.IsNullOrEmpty(tempContentId) && ContentReference.TryParse(tempContentId, out contentReq2))
+                                    ContentReference imageContentReq;
+                                    if (tempSiteId.Equals(GetCurrentSiteId(), StringComparison.InvariantCultureIgnoreCase) && !string.IsNullOrEmpty(tempContentId) && ContentReference.TryParse(tempContentId, out imageContentReq))
                                     {
-                                        var imageData = ServiceLocator.Current.GetInstance<IContentRepository>().Get<IContent>(contentReq2) as ImageData;
+                                        var imageData = ServiceLocator.Current.GetInstance<IContentRepository>().Get<IContent>(imageContentReq) as ImageData;
                                         prop.Value = imageData != null ? imageData.ContentLink : null;
                                     }
                                 }
@@ -1765,17 +1762,16 @@ namespace CyveRo.InDesignIntegration.Repositories
                     }
                     // Publishes only with auto-publish on and the Publish right; the check-in
                     // branch leaves the import as an unpublished version.
-                    AppConfig config = AppConfig.Instance;
-                    if (config.AutoPublish && newContentData.HasAccessLevel(AccessLevel.Publish, out accessLevel))
+                    if (AppConfig.Instance.AutoPublish && newContentData.HasAccessLevel(AccessLevel.Publish, out accessLevel))
                     {
                         _contentRepository.Save(newContentData, SaveAction.Publish, AccessLevel.NoAccess);
-                        message = string.Format("Updating content {0} at site {1} succeed", (newContentData as IContent).ContentLink, GetCurrentSiteId());
+                        message = string.Format("Updating content {0} at site {1} succeed", newContentData.ContentLink, GetCurrentSiteId());
                     }
                     else
                     {
                         _contentRepository.Save(newContentData, SaveAction.CheckIn, AccessLevel.NoAccess);
                         message = string.Format("The content {0} is updated successfully on site {1} but it hasn't been published yet",
-                            (newContentData as IContent).ContentLink, GetCurrentSiteId());
+                            newContentData.ContentLink, GetCurrentSiteId());
                     }
                     // Reached only when the writable clone is IContent; otherwise the method falls
                     // through to false with an empty errorMessage.
@@ -1944,15 +1940,15 @@ namespace CyveRo.InDesignIntegration.Repositories
                                                                 // The inner XML has the 0x2028 and 0x2029 characters
                                                                 // and newlines turned into "<br/>" before the parser
                                                                 // converts it back to XHTML.
-                                                                var valueReader = propReader.ReadInnerXml().Replace(Convert.ToChar(0x2028).ToString() ?? "", "<br/>").Replace(Convert.ToChar(0x2029).ToString() ?? "", "<br/>").Replace("\n", "<br/>");
+                                                                var innerXml = propReader.ReadInnerXml().Replace(Convert.ToChar(0x2028).ToString(), "<br/>").Replace(Convert.ToChar(0x2029).ToString(), "<br/>").Replace("\n", "<br/>");
                                                                 // ReadInnerXml has already moved the reader past the element.
                                                                 continueRead = false;
                                                                 // With an empty inner value, the property is still
                                                                 // added with a null value.
-                                                                if (!string.IsNullOrEmpty(valueReader))
+                                                                if (!string.IsNullOrEmpty(innerXml))
                                                                 {
                                                                     var parser = new InDesignXmlHtmlParser();
-                                                                    prop.PropertyValue = parser.ParseXmlToXhtml(valueReader);
+                                                                    prop.PropertyValue = parser.ParseXmlToXhtml(innerXml);
                                                                 }
                                                             }
                                                             else
@@ -2026,11 +2022,11 @@ namespace CyveRo.InDesignIntegration.Repositories
                     }
                     if (cellLenght > 1)
                     {
-                        result.Append(string.Format("</div>"));
+                        result.Append("</div>");
                     }
                 }
             }
-            result.Append(string.Format("</layout>"));
+            result.Append("</layout>");
             return result.ToString();
         }
 
@@ -2202,7 +2198,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                         var parentAsset = parent as ContentAssetFolder;
                         if (parentAsset.ContentOwnerID != Guid.Empty)
                         {
-                            var owner = _contentRepository.Get<IContent>((parent as ContentAssetFolder).ContentOwnerID);
+                            var owner = _contentRepository.Get<IContent>(parentAsset.ContentOwnerID);
                             if (owner != null)
                             {
                                 navPathTitlesRes.Insert(0, string.Format("[{0}] For The Content \"{1}\"", GetCurrentSiteId(), owner.Name));
