@@ -98,8 +98,8 @@ namespace CyveRo.InDesignIntegration.Repositories
             {
                 var templateFolder = GetDocumentTemplatesFolder() ?? CreateDocumentTemplatesFolder();
 
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!templateFolder.HasAccessLevel(AccessLevel.Create, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!templateFolder.HasAccessLevel(AccessLevel.Create, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to create document template file on site \"{0}\"", _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -111,8 +111,8 @@ namespace CyveRo.InDesignIntegration.Repositories
             }
             else
             {
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!idTemplateFile.HasAccessLevel(AccessLevel.Edit, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!idTemplateFile.HasAccessLevel(AccessLevel.Edit, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to update document template file \"{0}\" on site \"{1}\"", idTemplateFile.ContentLink, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -187,8 +187,8 @@ namespace CyveRo.InDesignIntegration.Repositories
             {
                 var scriptFolder = GetScriptsFolder() ?? CreateScriptsFolder();
 
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!scriptFolder.HasAccessLevel(AccessLevel.Create, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!scriptFolder.HasAccessLevel(AccessLevel.Create, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to create document template file on site \"{0}\"", _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -200,8 +200,8 @@ namespace CyveRo.InDesignIntegration.Repositories
             }
             else
             {
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!idScriptFile.HasAccessLevel(AccessLevel.Edit, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!idScriptFile.HasAccessLevel(AccessLevel.Edit, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to update document template file \"{0}\" on site \"{1}\"", idScriptFile.ContentLink, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -253,10 +253,10 @@ namespace CyveRo.InDesignIntegration.Repositories
 
             if (parentLink.Equals("root", StringComparison.InvariantCultureIgnoreCase))
             {
-                AccessLevel htpAccess = AccessLevel.NoAccess;
+                AccessLevel accessLevel = AccessLevel.NoAccess;
 
                 var documentFolder = GetDocumentsFolder() ?? CreateDocumentsFolder();
-                if (documentFolder.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                if (documentFolder.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                 {
                     rs.Add(new ProjectItemModel
                     {
@@ -264,12 +264,12 @@ namespace CyveRo.InDesignIntegration.Repositories
                         ItemType = InDesignMediaItemType.DocumentFolder,
                         Name = documentFolder.Name,
                         LinkUrl = UrlResolver.Current.GetUrl(documentFolder.ContentLink, LanguageUtils.GetMasterLanguage(), new VirtualPathArguments { ContextMode = ContextMode.Preview, ValidateTemplate = false }),
-                        AccessLevel = (int)htpAccess
+                        AccessLevel = (int)accessLevel
                     });
                 }
 
                 var printFolder = GetPrintsFolder() ?? CreatePrintsFolder();
-                if (printFolder.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                if (printFolder.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                 {
                     rs.Add(new ProjectItemModel
                     {
@@ -277,7 +277,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                         ItemType = InDesignMediaItemType.FlippingBook,
                         Name = printFolder.Name,
                         LinkUrl = UrlResolver.Current.GetUrl(printFolder.ContentLink, LanguageUtils.GetMasterLanguage(), new VirtualPathArguments { ContextMode = ContextMode.Preview, ValidateTemplate = false }),
-                        AccessLevel = (int)htpAccess
+                        AccessLevel = (int)accessLevel
                     });
                 }
             }
@@ -290,17 +290,17 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                     var children = repository.GetChildren<IContent>(folder.ContentLink);
 
-                    AccessLevel htpAccess = AccessLevel.NoAccess;
+                    AccessLevel accessLevel = AccessLevel.NoAccess;
                     foreach (var content in children)
                     {
-                        if (content.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                        if (content.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                         {
                             var projectItemModel = new ProjectItemModel
                             {
                                 ContentRef = NamingUtils.CombineContentIdWithCurrentSiteId(_inDesignContentRepository.GetCurrentSiteId(), content.ContentLink.ToString()),
                                 Name = content.Name,
                                 LinkUrl = UrlResolver.Current.GetUrl(content.ContentLink),
-                                AccessLevel = (int)htpAccess
+                                AccessLevel = (int)accessLevel
                             };
 
                             if (content is ContentFolder)
@@ -348,14 +348,14 @@ namespace CyveRo.InDesignIntegration.Repositories
                     return null;
                 }
 
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!issueListPage.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!issueListPage.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to read issues on site \"{0}\"", siteId);
                     return null;
                 }
 
-                result.AccessLevel = (int)htpAccess;
+                result.AccessLevel = (int)accessLevel;
 
                 var issuePages = _contentRepository.GetChildren<IssuePage>(issueListPageLink);
                 AccessLevel issueAccess = AccessLevel.NoAccess;
@@ -402,8 +402,8 @@ namespace CyveRo.InDesignIntegration.Repositories
             var subjectPage = new ContentReference(docContentId).GetContent() as SubjectPage;
             if (subjectPage != null)
             {
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!subjectPage.HasAccessLevel(AccessLevel.Edit, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!subjectPage.HasAccessLevel(AccessLevel.Edit, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to update document page \"{0}\" on site \"{1}\"", docContentId, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -415,8 +415,8 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 if (idModuleFile == null)
                 {
-                    var templateFolder = GetDocumentsFolder() ?? CreateDocumentsFolder();
-                    idModuleFile = _contentRepository.GetDefault<IdModuleFile>(templateFolder.ContentLink);
+                    var documentFolder = GetDocumentsFolder() ?? CreateDocumentsFolder();
+                    idModuleFile = _contentRepository.GetDefault<IdModuleFile>(documentFolder.ContentLink);
                 }
                 else
                 {
@@ -454,11 +454,11 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                     if (moduleFileContentRef != null)
                     {
-                        var newSubJectPage = subjectPage.CreateWritableClone() as SubjectPage;
-                        if (newSubJectPage != null)
+                        var newSubjectPage = subjectPage.CreateWritableClone() as SubjectPage;
+                        if (newSubjectPage != null)
                         {
-                            newSubJectPage.ModuleLink = moduleFileContentRef;
-                            _contentRepository.Save(newSubJectPage, SaveAction.Publish, AccessLevel.NoAccess);
+                            newSubjectPage.ModuleLink = moduleFileContentRef;
+                            _contentRepository.Save(newSubjectPage, SaveAction.Publish, AccessLevel.NoAccess);
                         }
 
                         moduleFileLink = moduleFileContentRef.PublicUrl();
@@ -483,7 +483,7 @@ namespace CyveRo.InDesignIntegration.Repositories
         {
             var lstPrintFolder = new List<PrintFolderInfo>();
 
-            var content = ServiceLocator.Current.GetInstance<EPiServer.IContentRepository>();
+            var contentRepository = ServiceLocator.Current.GetInstance<EPiServer.IContentRepository>();
 
             var printFolder = GetPrintsFolder() ?? CreatePrintsFolder();
             var headFolderInfo = new PrintFolderInfo
@@ -495,7 +495,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             lstPrintFolder.Add(headFolderInfo);
             var separated = "";
             var symbol = "---";
-            GetPrintFolder(ref lstPrintFolder, content, printFolder, ref separated, symbol);
+            GetPrintFolder(ref lstPrintFolder, contentRepository, printFolder, ref separated, symbol);
 
             return lstPrintFolder;
         }
@@ -522,7 +522,7 @@ namespace CyveRo.InDesignIntegration.Repositories
         {
             var lstDocumentFolder = new List<ProjectFolderInfo>();
 
-            var content = ServiceLocator.Current.GetInstance<EPiServer.IContentRepository>();
+            var contentRepository = ServiceLocator.Current.GetInstance<EPiServer.IContentRepository>();
 
             var documentFolder = GetDocumentsFolder() ?? CreateDocumentsFolder();
             var headFolderInfo = new ProjectFolderInfo
@@ -534,7 +534,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             lstDocumentFolder.Add(headFolderInfo);
             var separated = "";
             var symbol = "---";
-            GetDocumentFolder(ref lstDocumentFolder, content, documentFolder, ref separated, symbol);
+            GetDocumentFolder(ref lstDocumentFolder, contentRepository, documentFolder, ref separated, symbol);
 
             return lstDocumentFolder;
         }
@@ -545,13 +545,13 @@ namespace CyveRo.InDesignIntegration.Repositories
             foreach (var f in ls)
             {
                 separated += symbol;
-                var printFolderInfo = new ProjectFolderInfo
+                var projectFolderInfo = new ProjectFolderInfo
                 {
                     ContentId = f.ContentLink.ID.ToString(),
                     Name = f.Name,
                     Separated = separated
                 };
-                lstDocumentFolder.Add(printFolderInfo);
+                lstDocumentFolder.Add(projectFolderInfo);
                 GetDocumentFolder(ref lstDocumentFolder, contentRepository, f, ref separated, symbol);
                 separated = separated.Substring(0, separated.Length - symbol.Length);
             }
@@ -561,7 +561,7 @@ namespace CyveRo.InDesignIntegration.Repositories
         {
             var lstTemplateInfo = new List<TemplateInfo>();
 
-            var content = ServiceLocator.Current.GetInstance<EPiServer.IContentRepository>();
+            var contentRepository = ServiceLocator.Current.GetInstance<EPiServer.IContentRepository>();
 
             var documentTemplateFolder = GetDocumentTemplatesFolder() ?? CreateDocumentTemplatesFolder();
 
@@ -570,7 +570,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             var templateInfo = new TemplateInfo("", "", "", documentTemplateFolder.Name, "", "", "", "", "", false);
             lstTemplateInfo.Add(templateInfo);
             separated += symbol;
-            GetDocumentTemplateInfo(ref lstTemplateInfo, content, documentTemplateFolder, ref separated, symbol);
+            GetDocumentTemplateInfo(ref lstTemplateInfo, contentRepository, documentTemplateFolder, ref separated, symbol);
 
             return lstTemplateInfo;
         }
@@ -583,28 +583,28 @@ namespace CyveRo.InDesignIntegration.Repositories
                 var templateFile = f as IdTemplateFile;
                 if (templateFile != null)
                 {
-                    var currSideId = ServiceLocator.Current.GetInstance<IInDesignContentRepository>().GetCurrentSiteId();
-                    var tempId = templateFile.ContentGuid.ToString();
-                    var tempRefId = templateFile.ContentLink.ID.ToString();
-                    var tempName = templateFile.Name;
-                    var tempLink = templateFile.ContentLink.PublicUrl();
+                    var currentSiteId = ServiceLocator.Current.GetInstance<IInDesignContentRepository>().GetCurrentSiteId();
+                    var templateGuid = templateFile.ContentGuid.ToString();
+                    var templateContentId = templateFile.ContentLink.ID.ToString();
+                    var templateName = templateFile.Name;
+                    var templateUrl = templateFile.ContentLink.PublicUrl();
                     
-                    var serverScriptName = "";
-                    var serverScriptNameBaseOnDocument = "";
-                    var serverScriptNameBaseOnEntireBook = "";
+                    var scriptId = "";
+                    var scriptName = "";
+                    var scriptUrl = "";
 
                     if (!string.IsNullOrEmpty(templateFile.RunningScriptNameFromInDesignServer))
                     {
                         var serverScripts = templateFile.RunningScriptNameFromInDesignServer.Split(new string[] { "#.#." }, StringSplitOptions.None);
                         if (serverScripts != null && serverScripts.Length == 3)
                         {
-                            serverScriptName = serverScripts[0];
-                            serverScriptNameBaseOnDocument = serverScripts[1];
-                            serverScriptNameBaseOnEntireBook = serverScripts[2];
+                            scriptId = serverScripts[0];
+                            scriptName = serverScripts[1];
+                            scriptUrl = serverScripts[2];
                         }
                     }
 
-                    var templateInfo = new TemplateInfo(currSideId, tempId, tempRefId, tempName, separated, tempLink, serverScriptName, serverScriptNameBaseOnDocument, serverScriptNameBaseOnEntireBook, true);
+                    var templateInfo = new TemplateInfo(currentSiteId, templateGuid, templateContentId, templateName, separated, templateUrl, scriptId, scriptName, scriptUrl, true);
 
                     if (!lstTemplateInfo.Contains(templateInfo))
                     {
@@ -654,8 +654,8 @@ namespace CyveRo.InDesignIntegration.Repositories
             {
                 var libraryFolder = GetLibrariesFolder() ?? CreateLibrariesFolder();
 
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!libraryFolder.HasAccessLevel(AccessLevel.Create, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!libraryFolder.HasAccessLevel(AccessLevel.Create, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to create page template file on site \"{0}\"", _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -667,8 +667,8 @@ namespace CyveRo.InDesignIntegration.Repositories
             }
             else
             {
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!idLibraryFile.HasAccessLevel(AccessLevel.Edit, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!idLibraryFile.HasAccessLevel(AccessLevel.Edit, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to update page template file \"{0}\" on site \"{1}\"", idLibraryFile.ContentLink, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -755,8 +755,8 @@ namespace CyveRo.InDesignIntegration.Repositories
                 return false;
             }
 
-            AccessLevel htpAccess = AccessLevel.NoAccess;
-            if (!subjectPage.HasAccessLevel(AccessLevel.Edit, ref htpAccess))
+            AccessLevel accessLevel = AccessLevel.NoAccess;
+            if (!subjectPage.HasAccessLevel(AccessLevel.Edit, ref accessLevel))
             {
                 errMessage = string.Format("You don't have permission to update print pdf file for content \"{0}\" on site \"{1}\"", issueNo, _inDesignContentRepository.GetCurrentSiteId());
                 return false;
@@ -826,10 +826,10 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var children = repository.GetChildren<IContent>(folder.ContentLink);
 
-                AccessLevel htpAccess = AccessLevel.NoAccess;
+                AccessLevel accessLevel = AccessLevel.NoAccess;
                 foreach (var content in children)
                 {
-                    if (content is ImageData && content.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                    if (content is ImageData && content.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                     {
                         var imageData = content as ImageData;
 
@@ -844,7 +844,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                             UpdatedDate = imageData.Changed,
                             ThumbnailLinkUrl = MakeThumbnailUrl(imageData),
                             PreviewUrl = MakePreviewUrl(imageData),
-                            AccessLevel = (int)htpAccess
+                            AccessLevel = (int)accessLevel
                         };
 
                         mediaList.Add(imageMediaItemModel);
@@ -863,8 +863,8 @@ namespace CyveRo.InDesignIntegration.Repositories
             {
                 var repo = ServiceLocator.Current.GetInstance<IContentRepository>();
                 var rootFolder = repo.Get<ContentFolder>(SiteDefinition.Current.GlobalAssetsRoot);
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (rootFolder.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (rootFolder.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                 {
                     mediaFolders.Add(new BaseMediaModel
                     {
@@ -872,7 +872,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                         ItemType = InDesignMediaItemType.Content,
                         Name = string.Format("[{0}] {1}", _inDesignContentRepository.GetCurrentSiteId(), rootFolder.Name),
                         LinkUrl = String.Empty,
-                        AccessLevel = (int)htpAccess
+                        AccessLevel = (int)accessLevel
                     });
                 }
             }
@@ -885,16 +885,16 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                     var children = repository.GetChildren<IContent>(folder.ContentLink);
 
-                    AccessLevel htpAccess = AccessLevel.NoAccess;
+                    AccessLevel accessLevel = AccessLevel.NoAccess;
                     foreach (var content in children)
                     {
-                        if (content is ContentFolder && content.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                        if (content is ContentFolder && content.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                         {
                             var folderItemModel = new BaseMediaModel
                             {
                                 ContentRef = NamingUtils.CombineContentIdWithCurrentSiteId(_inDesignContentRepository.GetCurrentSiteId(), content.ContentLink.ToString()),
                                 Name = content.Name,
-                                AccessLevel = (int)htpAccess,
+                                AccessLevel = (int)accessLevel,
                                 ItemType = InDesignMediaItemType.Content
                             };
 
@@ -913,23 +913,23 @@ namespace CyveRo.InDesignIntegration.Repositories
 
             if (parentLink.Equals("root", StringComparison.InvariantCultureIgnoreCase))
             {
-                AccessLevel htpAccess = AccessLevel.NoAccess;
+                AccessLevel accessLevel = AccessLevel.NoAccess;
 
-                var pageTemplatesFolder = GetDocumentTemplatesFolder() ?? CreateDocumentTemplatesFolder();
-                if (pageTemplatesFolder.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                var documentTemplatesFolder = GetDocumentTemplatesFolder() ?? CreateDocumentTemplatesFolder();
+                if (documentTemplatesFolder.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                 {
                     rs.Add(new MediaItemModel
                     {
-                        ContentRef = NamingUtils.CombineContentIdWithCurrentSiteId(_inDesignContentRepository.GetCurrentSiteId(), pageTemplatesFolder.ContentLink.ToString()),
+                        ContentRef = NamingUtils.CombineContentIdWithCurrentSiteId(_inDesignContentRepository.GetCurrentSiteId(), documentTemplatesFolder.ContentLink.ToString()),
                         ItemType = InDesignMediaItemType.DocumentTemplateFolder,
-                        Name = pageTemplatesFolder.Name,
-                        LinkUrl = UrlResolver.Current.GetUrl(pageTemplatesFolder.ContentLink, LanguageUtils.GetMasterLanguage(), new VirtualPathArguments { ContextMode = ContextMode.Preview, ValidateTemplate = false }),
-                        AccessLevel = (int)htpAccess
+                        Name = documentTemplatesFolder.Name,
+                        LinkUrl = UrlResolver.Current.GetUrl(documentTemplatesFolder.ContentLink, LanguageUtils.GetMasterLanguage(), new VirtualPathArguments { ContextMode = ContextMode.Preview, ValidateTemplate = false }),
+                        AccessLevel = (int)accessLevel
                     });
                 }
 
                 var profilesFolder = GetProfilesFolder() ?? CreateProfilesFolder();
-                if (profilesFolder.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                if (profilesFolder.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                 {
                     rs.Add(new MediaItemModel
                     {
@@ -937,12 +937,12 @@ namespace CyveRo.InDesignIntegration.Repositories
                         ItemType = InDesignMediaItemType.ProfileFolder,
                         Name = profilesFolder.Name,
                         LinkUrl = UrlResolver.Current.GetUrl(profilesFolder.ContentLink, LanguageUtils.GetMasterLanguage(), new VirtualPathArguments { ContextMode = ContextMode.Preview, ValidateTemplate = false }),
-                        AccessLevel = (int)htpAccess
+                        AccessLevel = (int)accessLevel
                     });
                 }
 
                 var libraryFolder = GetLibrariesFolder() ?? CreateLibrariesFolder();
-                if (libraryFolder.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                if (libraryFolder.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                 {
                     rs.Add(new MediaItemModel
                     {
@@ -950,12 +950,12 @@ namespace CyveRo.InDesignIntegration.Repositories
                         ItemType = InDesignMediaItemType.PageTemplateFolder,
                         Name = libraryFolder.Name,
                         LinkUrl = UrlResolver.Current.GetUrl(libraryFolder.ContentLink, LanguageUtils.GetMasterLanguage(), new VirtualPathArguments { ContextMode = ContextMode.Preview, ValidateTemplate = false }),
-                        AccessLevel = (int)htpAccess
+                        AccessLevel = (int)accessLevel
                     });
                 }
 
                 var scriptFolder = GetScriptsFolder() ?? CreateScriptsFolder();
-                if (scriptFolder.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                if (scriptFolder.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                 {
                     rs.Add(new MediaItemModel
                     {
@@ -963,7 +963,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                         ItemType = InDesignMediaItemType.ScriptFolder,
                         Name = scriptFolder.Name,
                         LinkUrl = UrlResolver.Current.GetUrl(scriptFolder.ContentLink, LanguageUtils.GetMasterLanguage(), new VirtualPathArguments { ContextMode = ContextMode.Preview, ValidateTemplate = false }),
-                        AccessLevel = (int)htpAccess
+                        AccessLevel = (int)accessLevel
                     });
                 }
             }
@@ -976,17 +976,17 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                     var children = repository.GetChildren<IContent>(folder.ContentLink);
 
-                    AccessLevel htpAccess = AccessLevel.NoAccess;
+                    AccessLevel accessLevel = AccessLevel.NoAccess;
                     foreach (var content in children)
                     {
-                        if (content.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                        if (content.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                         {
                             var templateItemModel = new MediaItemModel
                             {
                                 ContentRef = NamingUtils.CombineContentIdWithCurrentSiteId(_inDesignContentRepository.GetCurrentSiteId(), content.ContentLink.ToString()),
                                 Name = content.Name,
                                 LinkUrl = UrlResolver.Current.GetUrl(content.ContentLink),
-                                AccessLevel = (int)htpAccess
+                                AccessLevel = (int)accessLevel
                             };
 
                             if (content is ContentFolder)
@@ -1036,8 +1036,8 @@ namespace CyveRo.InDesignIntegration.Repositories
 
             if (_contentRepository.Get<IContent>(new ContentReference(contentId)) is MediaData mediaData)
             {
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!mediaData.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!mediaData.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                 {
                     errorMessage = string.Format("Access denied to media file \"{0}\" on site \"{1}\"", contentId, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -1067,8 +1067,8 @@ namespace CyveRo.InDesignIntegration.Repositories
 
             if (_contentRepository.Get<IContent>(new ContentReference(contentId)) is ImageData imageData)
             {
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!imageData.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!imageData.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                 {
                     errorMessage = string.Format("Access denied to media file \"{0}\" on site \"{1}\"", contentId, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -1110,8 +1110,8 @@ namespace CyveRo.InDesignIntegration.Repositories
                 return null;
             }
 
-            AccessLevel htpAccess = AccessLevel.NoAccess;
-            if (!imageData.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+            AccessLevel accessLevel = AccessLevel.NoAccess;
+            if (!imageData.HasAccessLevel(AccessLevel.Read, ref accessLevel))
             {
                 errorMessage = string.Format("Access denied to media file \"{0}\" on site \"{1}\"", contentId, _inDesignContentRepository.GetCurrentSiteId());
                 return null;
@@ -1134,17 +1134,13 @@ namespace CyveRo.InDesignIntegration.Repositories
         {
             var globalAsset = SiteDefinition.Current.GlobalAssetsRoot;
             var config = AppConfig.Instance;
-            var folderDocument = _contentRepository.GetChildren<ContentFolder>(globalAsset).SingleOrDefault(c => c.Name == config.CmsIndesignCloudFolder);
-
-            return folderDocument;
+            return _contentRepository.GetChildren<ContentFolder>(globalAsset).SingleOrDefault(c => c.Name == config.CmsIndesignCloudFolder);
         }
 
         private ContentFolder GetPrintsFolder()
         {
             var repository = ServiceLocator.Current.GetInstance<IContentRepository>();
-            var printFolder = repository.GetChildren<ContentFolder>(IndesignCloudFolder.ContentLink).SingleOrDefault(c => c.Name == "Prints");
-
-            return printFolder;
+            return repository.GetChildren<ContentFolder>(IndesignCloudFolder.ContentLink).SingleOrDefault(c => c.Name == "Prints");
         }
 
         private ContentFolder CreatePrintsFolder()
@@ -1158,10 +1154,10 @@ namespace CyveRo.InDesignIntegration.Repositories
 
         private ContentFolder CreateIndesignCloudFolder()
         {
-            var globalAsste = SiteDefinition.Current.GlobalAssetsRoot;
+            var globalAsset = SiteDefinition.Current.GlobalAssetsRoot;
             var config = AppConfig.Instance;
 
-            var rs = _contentRepository.GetDefault<ContentFolder>(globalAsste);
+            var rs = _contentRepository.GetDefault<ContentFolder>(globalAsset);
             rs.Name = config.CmsIndesignCloudFolder;
             _contentRepository.Save(rs, SaveAction.Publish, AccessLevel.NoAccess);
 
@@ -1171,9 +1167,7 @@ namespace CyveRo.InDesignIntegration.Repositories
         private ContentFolder GetLibrariesFolder()
         {
             var repository = ServiceLocator.Current.GetInstance<IContentRepository>();
-            var librariesFolder = repository.GetChildren<ContentFolder>(IndesignCloudFolder.ContentLink).SingleOrDefault(c => c.Name == "Page Templates");
-
-            return librariesFolder;
+            return repository.GetChildren<ContentFolder>(IndesignCloudFolder.ContentLink).SingleOrDefault(c => c.Name == "Page Templates");
         }
 
         private ContentFolder CreateLibrariesFolder()
@@ -1188,9 +1182,7 @@ namespace CyveRo.InDesignIntegration.Repositories
         private ContentFolder GetResourcesFolder()
         {
             var repository = ServiceLocator.Current.GetInstance<IContentRepository>();
-            var resourcesFolder = repository.GetChildren<ContentFolder>(IndesignCloudFolder.ContentLink).SingleOrDefault(c => c.Name == "Resources");
-
-            return resourcesFolder;
+            return repository.GetChildren<ContentFolder>(IndesignCloudFolder.ContentLink).SingleOrDefault(c => c.Name == "Resources");
         }
 
         private ContentFolder CreateResourcesFolder()
@@ -1205,9 +1197,7 @@ namespace CyveRo.InDesignIntegration.Repositories
         private ContentFolder GetDocumentsFolder()
         {
             var repository = ServiceLocator.Current.GetInstance<IContentRepository>();
-            var documentFolder = repository.GetChildren<ContentFolder>(IndesignCloudFolder.ContentLink).SingleOrDefault(c => c.Name == "Documents");
-
-            return documentFolder;
+            return repository.GetChildren<ContentFolder>(IndesignCloudFolder.ContentLink).SingleOrDefault(c => c.Name == "Documents");
         }
 
         private ContentFolder CreateDocumentsFolder()
@@ -1222,9 +1212,7 @@ namespace CyveRo.InDesignIntegration.Repositories
         private ContentFolder GetDocumentTemplatesFolder()
         {
             var repository = ServiceLocator.Current.GetInstance<IContentRepository>();
-            var templateFolder = repository.GetChildren<ContentFolder>(IndesignCloudFolder.ContentLink).SingleOrDefault(c => c.Name == "Document Templates"); ;
-
-            return templateFolder;
+            return repository.GetChildren<ContentFolder>(IndesignCloudFolder.ContentLink).SingleOrDefault(c => c.Name == "Document Templates");
         }
 
         private ContentFolder CreateDocumentTemplatesFolder()
@@ -1239,9 +1227,7 @@ namespace CyveRo.InDesignIntegration.Repositories
         private ContentFolder GetScriptsFolder()
         {
             var repository = ServiceLocator.Current.GetInstance<IContentRepository>();
-            var scriptFolder = repository.GetChildren<ContentFolder>(IndesignCloudFolder.ContentLink).SingleOrDefault(c => c.Name == "Scripts"); ;
-
-            return scriptFolder;
+            return repository.GetChildren<ContentFolder>(IndesignCloudFolder.ContentLink).SingleOrDefault(c => c.Name == "Scripts");
         }
 
         private ContentFolder CreateScriptsFolder()
@@ -1256,9 +1242,7 @@ namespace CyveRo.InDesignIntegration.Repositories
         private ContentFolder GetProfilesFolder()
         {
             var repository = ServiceLocator.Current.GetInstance<IContentRepository>();
-            var profileFolder = repository.GetChildren<ContentFolder>(IndesignCloudFolder.ContentLink).SingleOrDefault(c => c.Name == "Filter Profiles"); ;
-
-            return profileFolder;
+            return repository.GetChildren<ContentFolder>(IndesignCloudFolder.ContentLink).SingleOrDefault(c => c.Name == "Filter Profiles");
         }
 
         private ContentFolder CreateProfilesFolder()
@@ -1272,14 +1256,14 @@ namespace CyveRo.InDesignIntegration.Repositories
 
         private IdPrintFile GetPrintFileByIssueNo(ContentReference issueNoRef)
         {
-            var printFolderRef = GetPrintsFolder();
-            if (printFolderRef == null)
+            var printFolder = GetPrintsFolder();
+            if (printFolder == null)
             {
                 return null;
             }
 
             var repository = ServiceLocator.Current.GetInstance<IContentRepository>();
-            var printFile = repository.GetChildren<IdPrintFile>(printFolderRef.ContentLink).FirstOrDefault(pf => !ContentReference.IsNullOrEmpty(pf.IssueNo) && pf.IssueNo.CompareToIgnoreWorkID(issueNoRef));
+            var printFile = repository.GetChildren<IdPrintFile>(printFolder.ContentLink).FirstOrDefault(pf => !ContentReference.IsNullOrEmpty(pf.IssueNo) && pf.IssueNo.CompareToIgnoreWorkID(issueNoRef));
             return printFile;
         }
 
@@ -1301,7 +1285,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             var mediaFilePath = Path.Combine(folderForContent, Path.GetFileName(printFile.Name));
             FileUtils.CopyMediaFileToPhysicalFile(mediaFilePath, printFile);
 
-            bool result = PublishFippingBookUtils.MakeFippingBookFromPdfFile(mediaFilePath, folderForContent, printFile.Name);
+            PublishFippingBookUtils.MakeFippingBookFromPdfFile(mediaFilePath, folderForContent, printFile.Name);
         }
 
         #endregion
@@ -1319,10 +1303,10 @@ namespace CyveRo.InDesignIntegration.Repositories
                 if (projectContent != null)
                 {
                     var subjectPages = _contentRepository.GetChildren<SubjectPage>(projectContent.ContentLink);
-                    AccessLevel htpAccess = AccessLevel.NoAccess;
+                    AccessLevel accessLevel = AccessLevel.NoAccess;
                     foreach (var item in subjectPages)
                     {
-                        if (item.HasAccessLevel(AccessLevel.Read, ref htpAccess))
+                        if (item.HasAccessLevel(AccessLevel.Read, ref accessLevel))
                         {
                             var projectItemModel = new ProjectItemModel()
                             {
@@ -1330,7 +1314,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                                 Name = item.Name,
                                 DownloadFileContentId = ContentReference.IsNullOrEmpty(item.ModuleLink) ? String.Empty : NamingUtils.CombineContentIdWithCurrentSiteId(siteId, item.ModuleLink.ID.ToString(CultureInfo.InvariantCulture)),
                                 DownloadLinkUrl = ContentReference.IsNullOrEmpty(item.ModuleLink) ? String.Empty : item.ModuleLink.PublicUrl(),
-                                AccessLevel = (int)htpAccess
+                                AccessLevel = (int)accessLevel
                             };
 
                             rs.Add(projectItemModel);
@@ -1395,8 +1379,8 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var parentContent = parentRefId.GetContent();
 
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!parentContent.HasAccessLevel(AccessLevel.Create, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!parentContent.HasAccessLevel(AccessLevel.Create, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to create folder \"{0}\" in folder \"{1}\" on site \"{2}\"", folderName, parentContent.Name, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -1449,8 +1433,8 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var content = _contentRepository.Get<IContent>(contentRef);
 
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!content.HasAccessLevel(AccessLevel.Delete, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!content.HasAccessLevel(AccessLevel.Delete, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to delete folder \"{0}\" on site \"{1}\"", contentId, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -1513,8 +1497,8 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var parentContent = parentRefId.GetContent();
 
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!parentContent.HasAccessLevel(AccessLevel.Create, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!parentContent.HasAccessLevel(AccessLevel.Create, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to create file \"{0}\" in folder \"{1}\" on site \"{2}\"", documentTemplateName, parentContent.Name, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -1605,8 +1589,8 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var parentContent = parentRefId.GetContent();
 
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!parentContent.HasAccessLevel(AccessLevel.Create, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!parentContent.HasAccessLevel(AccessLevel.Create, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to create file \"{0}\" in folder \"{1}\" on site \"{2}\"", pageTemplateName, parentContent.Name, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -1697,8 +1681,8 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var parentContent = parentRefId.GetContent();
 
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!parentContent.HasAccessLevel(AccessLevel.Create, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!parentContent.HasAccessLevel(AccessLevel.Create, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to create file \"{0}\" in folder \"{1}\" on site \"{2}\"", scriptName, parentContent.Name, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -1789,8 +1773,8 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var parentContent = parentRefId.GetContent();
 
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!parentContent.HasAccessLevel(AccessLevel.Create, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!parentContent.HasAccessLevel(AccessLevel.Create, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to create file \"{0}\" in folder \"{1}\" on site \"{2}\"", profileName, parentContent.Name, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -1861,8 +1845,8 @@ namespace CyveRo.InDesignIntegration.Repositories
             var profile = _contentRepository.Get<IContent>(new ContentReference(profileId)) as IdProfileFile;
             if (profile != null)
             {
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!profile.HasAccessLevel(AccessLevel.Edit, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!profile.HasAccessLevel(AccessLevel.Edit, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to update profile file \"{0}\" on site \"{1}\"", profile.ContentLink, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -1882,7 +1866,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 }
 
                 var factory = ServiceLocator.Current.GetInstance<IBlobFactory>();
-                var blob = factory.CreateBlob(profile.BinaryDataContainer, Path.GetExtension(".jsx"));
+                var blob = factory.CreateBlob(profile.BinaryDataContainer, ".jsx");
                 using (var stream = blob.OpenWrite())
                 {
                     stream.Write(newData, 0, length);
@@ -1953,8 +1937,8 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var parentContent = parentRefId.GetContent();
 
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!parentContent.HasAccessLevel(AccessLevel.Create, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!parentContent.HasAccessLevel(AccessLevel.Create, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to create file \"{0}\" in folder \"{1}\" on site \"{2}\"", documentName, parentContent.Name, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -2024,8 +2008,8 @@ namespace CyveRo.InDesignIntegration.Repositories
             var documentFile = _contentRepository.Get<IContent>(new ContentReference(documentId)) as IdModuleFile;
             if (documentFile != null)
             {
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!documentFile.HasAccessLevel(AccessLevel.Edit, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!documentFile.HasAccessLevel(AccessLevel.Edit, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to update document file \"{0}\" on site \"{1}\"", documentFile.ContentLink, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -2045,7 +2029,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 }
 
                 var factory = ServiceLocator.Current.GetInstance<IBlobFactory>();
-                var blob = factory.CreateBlob(documentFile.BinaryDataContainer, Path.GetExtension(".indd"));
+                var blob = factory.CreateBlob(documentFile.BinaryDataContainer, ".indd");
                 using (var stream = blob.OpenWrite())
                 {
                     stream.Write(newData, 0, length);
@@ -2122,8 +2106,8 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 var parentContent = parentRefId.GetContent();
 
-                AccessLevel httpAccess = AccessLevel.NoAccess;
-                if (!parentContent.HasAccessLevel(AccessLevel.Create, ref httpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!parentContent.HasAccessLevel(AccessLevel.Create, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to create file \"{0}\" in folder \"{1}\" on site \"{2}\"", printName, parentContent.Name, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -2196,8 +2180,8 @@ namespace CyveRo.InDesignIntegration.Repositories
             var printFile = _contentRepository.Get<IContent>(new ContentReference(printFileId)) as IdPrintFile;
             if (printFile != null)
             {
-                AccessLevel htpAccess = AccessLevel.NoAccess;
-                if (!printFile.HasAccessLevel(AccessLevel.Edit, ref htpAccess))
+                AccessLevel accessLevel = AccessLevel.NoAccess;
+                if (!printFile.HasAccessLevel(AccessLevel.Edit, ref accessLevel))
                 {
                     errorMessage = string.Format("You don't have permission to update print file \"{0}\" on site \"{1}\"", printFile.ContentLink, _inDesignContentRepository.GetCurrentSiteId());
                     return false;
@@ -2217,7 +2201,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 }
 
                 var factory = ServiceLocator.Current.GetInstance<IBlobFactory>();
-                var blob = factory.CreateBlob(printFile.BinaryDataContainer, Path.GetExtension(".pdf"));
+                var blob = factory.CreateBlob(printFile.BinaryDataContainer, ".pdf");
                 using (var stream = blob.OpenWrite())
                 {
                     stream.Write(newData, 0, length);
