@@ -177,7 +177,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             {
                 return null;
             }
-            var localContentLoader = ServiceLocator.Current.GetInstance<IContentRepository>();
+            var localContentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
             var factory = ServiceLocator.Current.GetInstance<BlobFactory>();
 
             if (existedTemplateFile == null)
@@ -185,7 +185,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 // The Document Templates folder is created only when a new template item is
                 // needed; updating an existing one never creates folders.
                 var templateFolder = GetDocumentTemplatesFolder() ?? CreateDocumentTemplatesFolder();
-                existedTemplateFile = localContentLoader.GetDefault<IdTemplateFile>(templateFolder.ContentLink);
+                existedTemplateFile = localContentRepository.GetDefault<IdTemplateFile>(templateFolder.ContentLink);
             }
             else
             {
@@ -229,7 +229,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 existedTemplateFile.BinaryData = blob;
                 // Publishing makes the new bytes and name live right away. NoAccess again means
                 // the save asks for no access check.
-                localContentLoader.Save(existedTemplateFile, EPiServer.DataAccess.SaveAction.Publish, EPiServer.Security.AccessLevel.NoAccess);
+                localContentRepository.Save(existedTemplateFile, EPiServer.DataAccess.SaveAction.Publish, EPiServer.Security.AccessLevel.NoAccess);
             }
 
             return existedTemplateFile;
@@ -251,10 +251,10 @@ namespace CyveRo.InDesignIntegration.Repositories
                 return null;
             }
 
-            var localContentLoader = ServiceLocator.Current.GetInstance<IContentRepository>();
+            var localContentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
             // The name match ignores case; if several templates match, the first child in
             // repository order wins.
-            return localContentLoader.GetChildren<IdTemplateFile>(documentTemplatesFolder.ContentLink)
+            return localContentRepository.GetChildren<IdTemplateFile>(documentTemplatesFolder.ContentLink)
                 .FirstOrDefault(lf => lf.Name.Equals(templateName, StringComparison.InvariantCultureIgnoreCase));
         }
 
@@ -422,14 +422,14 @@ namespace CyveRo.InDesignIntegration.Repositories
             {
                 return null;
             }
-            var localContentLoader = ServiceLocator.Current.GetInstance<IContentRepository>();
+            var localContentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
             var factory = ServiceLocator.Current.GetInstance<BlobFactory>();
 
             if (mediaFile == null)
             {
                 // New module items go to the Projects folder, which is created on first need.
                 var relatedFolder = GetProjectsFolder() ?? CreateProjectsFolder();
-                mediaFile = localContentLoader.GetDefault<IdModuleFile>(relatedFolder.ContentLink);
+                mediaFile = localContentRepository.GetDefault<IdModuleFile>(relatedFolder.ContentLink);
             }
             else
             {
@@ -465,7 +465,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 }
 
                 mediaFile.BinaryData = blob;
-                localContentLoader.Save(mediaFile, EPiServer.DataAccess.SaveAction.Publish, EPiServer.Security.AccessLevel.NoAccess);
+                localContentRepository.Save(mediaFile, EPiServer.DataAccess.SaveAction.Publish, EPiServer.Security.AccessLevel.NoAccess);
             }
 
             return mediaFile;
@@ -511,7 +511,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             {
                 return null;
             }
-            var localContentLoader = ServiceLocator.Current.GetInstance<IContentRepository>();
+            var localContentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
             var factory = ServiceLocator.Current.GetInstance<BlobFactory>();
 
             if (mediaFile == null)
@@ -519,7 +519,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 // Folder creation happens only for a new library item, never when an existing item
                 // is passed in.
                 var relatedFolder = GetLibrariesFolder() ?? CreateLibrariesFolder();
-                mediaFile = localContentLoader.GetDefault<IdLibraryFile>(relatedFolder.ContentLink);
+                mediaFile = localContentRepository.GetDefault<IdLibraryFile>(relatedFolder.ContentLink);
             }
             else
             {
@@ -557,7 +557,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 }
 
                 mediaFile.BinaryData = blob;
-                localContentLoader.Save(mediaFile, EPiServer.DataAccess.SaveAction.Publish, EPiServer.Security.AccessLevel.NoAccess);
+                localContentRepository.Save(mediaFile, EPiServer.DataAccess.SaveAction.Publish, EPiServer.Security.AccessLevel.NoAccess);
             }
 
             return mediaFile;
@@ -578,9 +578,9 @@ namespace CyveRo.InDesignIntegration.Repositories
                 return null;
             }
 
-            var localContentLoader = ServiceLocator.Current.GetInstance<IContentRepository>();
+            var localContentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
             // Matching ignores case and returns the first match when duplicate names exist.
-            return localContentLoader.GetChildren<IdLibraryFile>(librariesFolder.ContentLink)
+            return localContentRepository.GetChildren<IdLibraryFile>(librariesFolder.ContentLink)
                 .FirstOrDefault(lf => lf.Name.Equals(libraryName, StringComparison.InvariantCultureIgnoreCase));
         }
 
@@ -634,7 +634,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 return null;
             }
 
-            var localContentLoader = ServiceLocator.Current.GetInstance<IContentRepository>();
+            var localContentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
 
             // issueNo is parsed as a content reference string, for example "42" or "42_7" with a
             // version part; a string that does not parse returns null.
@@ -645,7 +645,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             }
             // The referenced content must be a SubjectPage. Any other type returns null before a
             // folder or blob is created.
-            SubjectPage subject = localContentLoader.Get<IContent>(issueRef) as SubjectPage;
+            SubjectPage subject = localContentRepository.Get<IContent>(issueRef) as SubjectPage;
             if (subject == null)
             {
                 return null;
@@ -657,7 +657,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             {
                 // New print items go to the Prints folder, created on demand.
                 var relatedFolder = GetPrintsFolder() ?? CreatePrintsFolder();
-                mediaFile = localContentLoader.GetDefault<IdPrintFile>(relatedFolder.ContentLink);
+                mediaFile = localContentRepository.GetDefault<IdPrintFile>(relatedFolder.ContentLink);
             }
             else
             {
@@ -704,7 +704,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 mediaFile.BinaryData = blob;
                 // The item must be saved first so the flip book step can copy the published binary
                 // from it.
-                localContentLoader.Save(mediaFile, EPiServer.DataAccess.SaveAction.Publish, EPiServer.Security.AccessLevel.NoAccess);
+                localContentRepository.Save(mediaFile, EPiServer.DataAccess.SaveAction.Publish, EPiServer.Security.AccessLevel.NoAccess);
 
                 // Runs synchronously inside this call, so the upload does not return until the
                 // disk copy and flip book are finished. The method needs a live HttpContext.
@@ -729,10 +729,10 @@ namespace CyveRo.InDesignIntegration.Repositories
                 return null;
             }
 
-            var localContentLoader = ServiceLocator.Current.GetInstance<IContentRepository>();
+            var localContentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
             // CompareToIgnoreWorkID matches the content id without its version part, so a stored
             // link "42_7" matches a request for "42". The first match wins.
-            return localContentLoader.GetChildren<IdPrintFile>(printFolder.ContentLink)
+            return localContentRepository.GetChildren<IdPrintFile>(printFolder.ContentLink)
                 .FirstOrDefault(pf => pf.IssueNo.CompareToIgnoreWorkID(issueNoRef));
         }
 
@@ -747,8 +747,8 @@ namespace CyveRo.InDesignIntegration.Repositories
                 return null;
             }
 
-            var localContentLoader = ServiceLocator.Current.GetInstance<IContentRepository>();
-            return localContentLoader.GetChildren<IdPrintFile>(printFolder.ContentLink).ToList();
+            var localContentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
+            return localContentRepository.GetChildren<IdPrintFile>(printFolder.ContentLink).ToList();
         }
 
         #endregion Issue Print methods
@@ -771,8 +771,8 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 // Loads every child type, then filters in the loop below, so skipped items are
                 // still loaded.
-                var scrIds = contentRepository.GetChildren<IContent>(parent.ContentLink);
-                foreach (var media in scrIds)
+                var children = contentRepository.GetChildren<IContent>(parent.ContentLink);
+                foreach (var media in children)
                 {
                     // ContentRef is the full ContentLink string, which may include a version part,
                     // unlike the site-scoped ids in the project listing.
@@ -820,8 +820,8 @@ namespace CyveRo.InDesignIntegration.Repositories
             {
                 IContentRepository contentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
 
-                var scrIds = contentRepository.GetChildren<IContent>(parent.ContentLink);
-                foreach (var media in scrIds)
+                var children = contentRepository.GetChildren<IContent>(parent.ContentLink);
+                foreach (var media in children)
                 {
                     var mediaItem = new InDesignMediaItemModel()
                     {
@@ -881,14 +881,14 @@ namespace CyveRo.InDesignIntegration.Repositories
             // The issue directory is named after IssueNo.ToString(), for example
             // "~/ProcessedPrint/42", and the PDF keeps the media item's Name inside it.
             // GetFullPath resolves any ".." parts before the check below.
-            string pdfPdfPath = Path.GetFullPath(Path.Combine(issueDir, printFile.Name));
+            string pdfPath = Path.GetFullPath(Path.Combine(issueDir, printFile.Name));
             // Adds exactly one trailing separator so that a directory like "420" cannot pass as
             // being inside "42".
             string issueDirPrefix = issueDir.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
             // If the resolved PDF path is not inside the issue directory, for example a name of
             // "..\x.pdf" resolving to ProcessedPrint\x.pdf, the method returns before anything is
             // deleted or written.
-            if (!pdfPdfPath.StartsWith(issueDirPrefix, StringComparison.OrdinalIgnoreCase))
+            if (!pdfPath.StartsWith(issueDirPrefix, StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }
@@ -904,11 +904,11 @@ namespace CyveRo.InDesignIntegration.Repositories
             Directory.CreateDirectory(issueDir);
 
             //Cache pdf file on physicall folder
-            FileUtils.CopyMediaFileToPhysicalFile(pdfPdfPath, printFile);
+            FileUtils.CopyMediaFileToPhysicalFile(pdfPath, printFile);
 
             //Make flipping book here
-            bool hasPublished = PublishFippingBookUtils.MakeFippingBookFromPdfFile(pdfPdfPath, issueDir,
-                                    (printFile.IssueNo.GetContent()).Name);
+            PublishFippingBookUtils.MakeFippingBookFromPdfFile(pdfPath, issueDir,
+                                    printFile.IssueNo.GetContent().Name);
         }
 
         #endregion Sub methods

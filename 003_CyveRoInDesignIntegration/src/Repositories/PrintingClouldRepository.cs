@@ -105,7 +105,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 templateFile = _contentRepository.Get<IContent>(new ContentReference(templateId)) as IdTemplateFile;
             }
             IContentRepository repo = ServiceLocator.Current.GetInstance<IContentRepository>();
-            BlobFactory bf = ServiceLocator.Current.GetInstance<BlobFactory>();
+            BlobFactory blobFactory = ServiceLocator.Current.GetInstance<BlobFactory>();
             // Write file to asset repo
             bool isFirstWriteFile = false;
 
@@ -164,7 +164,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 string fileExtensions = !string.IsNullOrEmpty(Path.GetExtension(templateName)) ? Path.GetExtension(templateName) : ".indt";
 
                 //Write File to Binary Blob Repository
-                Blob fileBlob = bf.CreateBlob(templateFile.BinaryDataContainer, Path.GetExtension(fileExtensions));
+                Blob fileBlob = blobFactory.CreateBlob(templateFile.BinaryDataContainer, Path.GetExtension(fileExtensions));
                 // Disposing the writer commits the bytes to the blob before BinaryData is pointed
                 // at it.
                 using (Stream blobWriter = fileBlob.OpenWrite())
@@ -218,9 +218,9 @@ namespace CyveRo.InDesignIntegration.Repositories
                 // The model's own access level is the user's level on the issue list page, stored
                 // as an int; each project below carries its own level.
                 retVal.AccessLevel = (int)level;
-                var modules = _contentRepository.GetChildren<IssuePage>(rootRef);
+                var issuePages = _contentRepository.GetChildren<IssuePage>(rootRef);
 
-                foreach (var item in modules)
+                foreach (var item in issuePages)
                 {
                     AccessLevel pageLevel;
                     if (item.HasAccessLevel(AccessLevel.Read, out pageLevel))
@@ -295,7 +295,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                     moduleFile = moduleFile.CreateWritableClone() as IdModuleFile;
                 }
 
-                BlobFactory bf = ServiceLocator.Current.GetInstance<BlobFactory>();
+                BlobFactory blobFactory = ServiceLocator.Current.GetInstance<BlobFactory>();
                 if (moduleFile != null)
                 {
                     moduleFile.Name = fileName;
@@ -313,7 +313,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                     string fileExtentions = !string.IsNullOrEmpty(Path.GetExtension(fileName)) ? Path.GetExtension(fileName) : ".indd";
 
                     //Write File to Binary Blob Repository
-                    Blob fileBlob = bf.CreateBlob(moduleFile.BinaryDataContainer, Path.GetExtension(fileExtentions));
+                    Blob fileBlob = blobFactory.CreateBlob(moduleFile.BinaryDataContainer, Path.GetExtension(fileExtentions));
                     using (Stream blobWriter = fileBlob.OpenWrite())
                     {
                         blobWriter.Write(binaryContent, 0, numBytesToRead);
@@ -381,7 +381,7 @@ namespace CyveRo.InDesignIntegration.Repositories
             {
                 libraryFile = _contentRepository.Get<IContent>(new ContentReference(templateId)) as IdLibraryFile;
             }
-            BlobFactory bf = ServiceLocator.Current.GetInstance<BlobFactory>();
+            BlobFactory blobFactory = ServiceLocator.Current.GetInstance<BlobFactory>();
             // Write file to asset repo
             bool isFirstWriteFile = false;
 
@@ -429,7 +429,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 string fileExtentions = !string.IsNullOrEmpty(Path.GetExtension(libraryName)) ? Path.GetExtension(libraryName) : ".indl";
                 
                 //Write File to Binary Blob Repository
-                Blob fileBlob = bf.CreateBlob(libraryFile.BinaryDataContainer, Path.GetExtension(fileExtentions));
+                Blob fileBlob = blobFactory.CreateBlob(libraryFile.BinaryDataContainer, Path.GetExtension(fileExtentions));
                 using (Stream blobWriter = fileBlob.OpenWrite())
                 {
                     blobWriter.Write(binaryContent, 0, numBytesToRead);
@@ -493,7 +493,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 errMessage = string.Format("You don't have permission to update print pdf file for content \"{0}\" on site \"{1}\"", issueNo, _inDesignContentRepository.GetCurrentSiteId());
                 return false;
             }
-            BlobFactory bf = ServiceLocator.Current.GetInstance<BlobFactory>();
+            BlobFactory blobFactory = ServiceLocator.Current.GetInstance<BlobFactory>();
             // No access check is made on the Prints folder; permission comes only from Edit access
             // on the issue page.
             if (idPrintFile == null)
@@ -531,7 +531,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                 string fileExtensions = !string.IsNullOrEmpty(Path.GetExtension(fileName)) ? Path.GetExtension(fileName) : ".pdf";
 
                 //Write File to Binary Blob Repository
-                Blob fileBlob = bf.CreateBlob(idPrintFile.BinaryDataContainer, Path.GetExtension(fileExtensions));
+                Blob fileBlob = blobFactory.CreateBlob(idPrintFile.BinaryDataContainer, Path.GetExtension(fileExtensions));
                 using (Stream blobWriter = fileBlob.OpenWrite())
                 {
                     blobWriter.Write(binaryContent, 0, numBytesToRead);
@@ -588,7 +588,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                         AccessLevel level;
                         if (item.HasAccessLevel(AccessLevel.Read, out level))
                         {
-                            InDesignMediaItemModel tmp = new InDesignMediaItemModel
+                            InDesignMediaItemModel mediaItem = new InDesignMediaItemModel
                             {
                                 ContentRef = NamingUtils.CombineContentIdWithCurrentSiteId(_inDesignContentRepository.GetCurrentSiteId(), item.ContentLink.ToString()),
                                 Name = item.Name,
@@ -602,13 +602,13 @@ namespace CyveRo.InDesignIntegration.Repositories
                                 if (item is ContentFolder)
                                 {
                                     //If this content is a folder, do lazy load to get its children
-                                    tmp.ItemType = InDesignMediaItemType.ResourceFolder;
+                                    mediaItem.ItemType = InDesignMediaItemType.ResourceFolder;
                                 }
                                 else
                                 {
-                                    tmp.ItemType = InDesignMediaItemType.ResourceFile;
+                                    mediaItem.ItemType = InDesignMediaItemType.ResourceFile;
                                 }
-                                retVal.Add(tmp);
+                                retVal.Add(mediaItem);
                             }
                         }
                     }
@@ -629,15 +629,15 @@ namespace CyveRo.InDesignIntegration.Repositories
             List<InDesignMediaItemModel> retVal = new List<InDesignMediaItemModel>();
             if (parentLink.Equals("root", StringComparison.InvariantCultureIgnoreCase))
             {
-                var pagFolder = GetLibrariesFolder() ?? CreateLibrariesFolder();
+                var librariesFolder = GetLibrariesFolder() ?? CreateLibrariesFolder();
                 AccessLevel libLevel;
-                if (pagFolder.HasAccessLevel(AccessLevel.Read, out libLevel))
+                if (librariesFolder.HasAccessLevel(AccessLevel.Read, out libLevel))
                 {
                     retVal.Add(new InDesignMediaItemModel
                     {
-                        ContentRef = NamingUtils.CombineContentIdWithCurrentSiteId(_inDesignContentRepository.GetCurrentSiteId(), pagFolder.ContentLink.ToString()),
+                        ContentRef = NamingUtils.CombineContentIdWithCurrentSiteId(_inDesignContentRepository.GetCurrentSiteId(), librariesFolder.ContentLink.ToString()),
                         ItemType = InDesignMediaItemType.LibraryFolder,
-                        Name = pagFolder.Name,
+                        Name = librariesFolder.Name,
                         LinkUrl = string.Empty,
                         AccessLevel = (int)libLevel
                     });
@@ -669,7 +669,7 @@ namespace CyveRo.InDesignIntegration.Repositories
                         AccessLevel level;
                         if (item.HasAccessLevel(AccessLevel.Read, out level))
                         {
-                            InDesignMediaItemModel tmp = new InDesignMediaItemModel
+                            InDesignMediaItemModel mediaItem = new InDesignMediaItemModel
                             {
                                 ContentRef = NamingUtils.CombineContentIdWithCurrentSiteId(_inDesignContentRepository.GetCurrentSiteId(), item.ContentLink.ToString()),
                                 Name = item.Name,
@@ -683,17 +683,17 @@ namespace CyveRo.InDesignIntegration.Repositories
                                 if (item is ContentFolder)
                                 {
                                     //If this content is a folder, do lazy load to get its children
-                                    tmp.ItemType = InDesignMediaItemType.Folder;
+                                    mediaItem.ItemType = InDesignMediaItemType.Folder;
                                 }
                                 else if (item is IdLibraryFile)
                                 {
-                                    tmp.ItemType = InDesignMediaItemType.LibraryFile;    
+                                    mediaItem.ItemType = InDesignMediaItemType.LibraryFile;    
                                 }
                                 else
                                 {
-                                    tmp.ItemType = InDesignMediaItemType.DocumentTemplate;
+                                    mediaItem.ItemType = InDesignMediaItemType.DocumentTemplate;
                                 }
-                                retVal.Add(tmp);
+                                retVal.Add(mediaItem);
                             }
                         }
                     }
@@ -745,9 +745,8 @@ namespace CyveRo.InDesignIntegration.Repositories
             ContentReference root = SiteDefinition.Current.GlobalAssetsRoot;
             var config = AppConfigUtils.GetConfig<AppConfig>("braranix");
 
-            var folder = _contentRepository.GetChildren<ContentFolder>(root).SingleOrDefault(c =>
+            return _contentRepository.GetChildren<ContentFolder>(root).SingleOrDefault(c =>
                 c.Name == config.CmsIndesignClouldFolder);
-            return folder;
         }
         /// <summary>
         /// Like the other Get*Folder helpers, searches only the direct children of the top folder
@@ -757,9 +756,8 @@ namespace CyveRo.InDesignIntegration.Repositories
         {
             var repo = ServiceLocator.Current.GetInstance<IContentRepository>();
 
-            var resFolder = repo.GetChildren<ContentFolder>(_IndesignClouldFolder.ContentLink).SingleOrDefault(c =>
+            return repo.GetChildren<ContentFolder>(_IndesignClouldFolder.ContentLink).SingleOrDefault(c =>
                 c.Name == "Prints");
-            return resFolder;
         }
         /// <summary>
         /// Like the other Create*Folder helpers, publishes the folder with access checks bypassed
@@ -767,10 +765,10 @@ namespace CyveRo.InDesignIntegration.Repositories
         /// </summary>
         private ContentFolder CreatePrintsFolder()
         {
-            var resFolder = _contentRepository.GetDefault<ContentFolder>(_IndesignClouldFolder.ContentLink);
-            resFolder.Name = "Prints";
-            _contentRepository.Save(resFolder, SaveAction.Publish, AccessLevel.NoAccess);
-            return resFolder;
+            var printsFolder = _contentRepository.GetDefault<ContentFolder>(_IndesignClouldFolder.ContentLink);
+            printsFolder.Name = "Prints";
+            _contentRepository.Save(printsFolder, SaveAction.Publish, AccessLevel.NoAccess);
+            return printsFolder;
         }
         /// <summary>
         /// Called only from the constructor when the lookup found nothing; uses the same configured
@@ -790,24 +788,22 @@ namespace CyveRo.InDesignIntegration.Repositories
         {
             var repo = ServiceLocator.Current.GetInstance<IContentRepository>();
 
-            var pagFolder = repo.GetChildren<ContentFolder>(_IndesignClouldFolder.ContentLink).SingleOrDefault(c =>
+            return repo.GetChildren<ContentFolder>(_IndesignClouldFolder.ContentLink).SingleOrDefault(c =>
                 c.Name == "Page Templates");
-            return pagFolder;
         }
         private ContentFolder CreateLibrariesFolder()
         {
-            var pagFolder = _contentRepository.GetDefault<ContentFolder>(_IndesignClouldFolder.ContentLink);
-            pagFolder.Name = "Page Templates";
-            _contentRepository.Save(pagFolder, SaveAction.Publish, AccessLevel.NoAccess);
-            return pagFolder;
+            var librariesFolder = _contentRepository.GetDefault<ContentFolder>(_IndesignClouldFolder.ContentLink);
+            librariesFolder.Name = "Page Templates";
+            _contentRepository.Save(librariesFolder, SaveAction.Publish, AccessLevel.NoAccess);
+            return librariesFolder;
         }
         private ContentFolder GetResourcesFolder()
         {
             var repo = ServiceLocator.Current.GetInstance<IContentRepository>();
 
-            var resFolder = repo.GetChildren<ContentFolder>(_IndesignClouldFolder.ContentLink).SingleOrDefault(c =>
+            return repo.GetChildren<ContentFolder>(_IndesignClouldFolder.ContentLink).SingleOrDefault(c =>
                 c.Name == "Resources");
-            return resFolder;
         }
         private ContentFolder CreateResourcesFolder()
         {
@@ -820,25 +816,23 @@ namespace CyveRo.InDesignIntegration.Repositories
         {
             var repo = ServiceLocator.Current.GetInstance<IContentRepository>();
 
-            var resFolder = repo.GetChildren<ContentFolder>(_IndesignClouldFolder.ContentLink).SingleOrDefault(c =>
+            return repo.GetChildren<ContentFolder>(_IndesignClouldFolder.ContentLink).SingleOrDefault(c =>
                 c.Name == "Projects");
-            return resFolder;
         }
         private ContentFolder CreateProjectsFolder()
         {
-            var resFolder = _contentRepository.GetDefault<ContentFolder>(_IndesignClouldFolder.ContentLink);
-            resFolder.Name = "Projects";
-            _contentRepository.Save(resFolder, SaveAction.Publish, AccessLevel.NoAccess);
-            return resFolder;
+            var projectsFolder = _contentRepository.GetDefault<ContentFolder>(_IndesignClouldFolder.ContentLink);
+            projectsFolder.Name = "Projects";
+            _contentRepository.Save(projectsFolder, SaveAction.Publish, AccessLevel.NoAccess);
+            return projectsFolder;
         }
 
         private ContentFolder GetDocumentTemplatesFolder()
         {
             var repo = ServiceLocator.Current.GetInstance<IContentRepository>();
 
-            var resFolder = repo.GetChildren<ContentFolder>(_IndesignClouldFolder.ContentLink).SingleOrDefault(c =>
+            return repo.GetChildren<ContentFolder>(_IndesignClouldFolder.ContentLink).SingleOrDefault(c =>
                 c.Name == "Document Templates");
-            return resFolder;
         }
         private ContentFolder CreateDocumentTemplatesFolder()
         {
