@@ -34,8 +34,8 @@ namespace CyveRo.InDesignIntegration.Controllers
 
         public ActionResult Index()
         {             
-            List<StyleDefinitionGroup> currentPrintLayouts = _styleDefinitionService.GetAllStyleDefinitionGroups();
-            return View(Paths.ToResource(GetType(), "Views/StyleDefinitionGroups/Index.cshtml"), currentPrintLayouts);
+            List<StyleDefinitionGroup> styleDefinitionGroups = _styleDefinitionService.GetAllStyleDefinitionGroups();
+            return View(Paths.ToResource(GetType(), "Views/StyleDefinitionGroups/Index.cshtml"), styleDefinitionGroups);
         }
 
         public ActionResult ViewStyleDefinitionGroup(string styleDefGroupRef)

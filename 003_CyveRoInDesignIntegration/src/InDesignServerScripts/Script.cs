@@ -98,10 +98,10 @@ namespace CyveRo.InDesignIntegration.InDesignServerScripts
             {
                 using (StreamReader sr = File.OpenText(scriptPath))
                 {
-                    string s = "";
-                    while ((s = sr.ReadLine()) != null)
+                    string line = "";
+                    while ((line = sr.ReadLine()) != null)
                     {
-                        sw.WriteLine(s);
+                        sw.WriteLine(line);
                     }
                 }
             }

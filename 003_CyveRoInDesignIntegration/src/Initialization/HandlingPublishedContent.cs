@@ -75,10 +75,10 @@ namespace CyveRo.InDesignIntegration.Initialization
         private void DoCMSNamingCardScript(object sender, ContentEventArgs e)
         {
             // Id of the published content itself, later sent as argContentID.
-            string selectedTemplateFileId = e.Content.ContentLink.ID.ToString();
-            string templateUrlPath = string.Empty;
+            string contentId = e.Content.ContentLink.ID.ToString();
+            string templateContentId = string.Empty;
             string templateFilePath = string.Empty;
-            string namingCardUrlPath = string.Empty;
+            string namingCardContentId = string.Empty;
             string runningScriptName = string.Empty;
             // Listing all properties on the content
             foreach (var property in e.Content.Property)
@@ -91,26 +91,26 @@ namespace CyveRo.InDesignIntegration.Initialization
                     // linked content, whose numeric id is kept as a string.
                     var urlBuilder = new UrlBuilder(property.Value.ToString());
                     var referenced = UrlResolver.Current.Route(urlBuilder);
-                    templateUrlPath = referenced == null ? string.Empty : referenced.ContentLink.ID.ToString();
+                    templateContentId = referenced == null ? string.Empty : referenced.ContentLink.ID.ToString();
                 }
                 if (property.Name == "NamingCard" && valObj != null)
                 {
                     var urlBuilder = new UrlBuilder(property.Value.ToString());
                     var referenced = UrlResolver.Current.Route(urlBuilder);
-                    namingCardUrlPath = referenced == null ? string.Empty : referenced.ContentLink.ID.ToString();
+                    namingCardContentId = referenced == null ? string.Empty : referenced.ContentLink.ID.ToString();
                 }
             }
-            if (string.IsNullOrEmpty(templateUrlPath) || string.IsNullOrEmpty(namingCardUrlPath))
+            if (string.IsNullOrEmpty(templateContentId) || string.IsNullOrEmpty(namingCardContentId))
             {
                 return;
             }
             // A template reference that is not an IdTemplateFile gives null here and ends the
             // handler.
-            var IdTemplateFile = _contentRepository.Get<IContent>(new ContentReference(templateUrlPath)) as IdTemplateFile;
-            if (IdTemplateFile != null)
+            var templateFile = _contentRepository.Get<IContent>(new ContentReference(templateContentId)) as IdTemplateFile;
+            if (templateFile != null)
             {
-                templateFilePath = EPiServer.Web.Routing.UrlResolver.Current.GetUrl(IdTemplateFile.ContentLink);
-                runningScriptName = NamingUtils.CombineContentIdWithCurrentSiteId(_inDesignContentRepository.GetCurrentSiteId(), IdTemplateFile.RunningScriptNameFromInDesignDesktop);
+                templateFilePath = EPiServer.Web.Routing.UrlResolver.Current.GetUrl(templateFile.ContentLink);
+                runningScriptName = NamingUtils.CombineContentIdWithCurrentSiteId(_inDesignContentRepository.GetCurrentSiteId(), templateFile.RunningScriptNameFromInDesignDesktop);
             }
             else
             {
@@ -123,36 +123,35 @@ namespace CyveRo.InDesignIntegration.Initialization
             }
             // Example: on a site named Main with template 42, naming card 57 and published content
             // 90, the values become Main_42, Main_57 and Main_90.
-            templateUrlPath = SiteDefinition.Current.Name + "_" + templateUrlPath;
-            namingCardUrlPath = SiteDefinition.Current.Name + "_" + namingCardUrlPath;
-            selectedTemplateFileId = SiteDefinition.Current.Name + "_" + selectedTemplateFileId;
-            string propertyScriptFilePathInServer = string.Empty;
-            string propertyScriptType = string.Empty;
-            string propertyScriptFilePath = string.Empty;
-            // The combined script setting must hold three parts separated by #.#.: the script path
-            // on the server, the script type and the script file path. Any other count runs
-            // nothing.
+            templateContentId = SiteDefinition.Current.Name + "_" + templateContentId;
+            namingCardContentId = SiteDefinition.Current.Name + "_" + namingCardContentId;
+            contentId = SiteDefinition.Current.Name + "_" + contentId;
+            string scriptId = string.Empty;
+            string scriptName = string.Empty;
+            string scriptUrl = string.Empty;
+            // The combined script setting must hold three parts separated by #.#.: the script id,
+            // the script name and the script URL. Any other count runs nothing.
             string[] scriptInfo = runningScriptName.Split(new[] { "#.#." }, StringSplitOptions.None);
             if (scriptInfo.Length == 3)
             {
-                propertyScriptFilePathInServer = scriptInfo[0];
-                propertyScriptType = scriptInfo[1];
-                propertyScriptFilePath = scriptInfo[2];
+                scriptId = scriptInfo[0];
+                scriptName = scriptInfo[1];
+                scriptUrl = scriptInfo[2];
                 Dictionary<string, string> arguments = new Dictionary<string, string>();
-                arguments.Add("argTemplateContentID", templateUrlPath);
+                arguments.Add("argTemplateContentID", templateContentId);
                 arguments.Add("argTemplateUrl", templateFilePath);
-                arguments.Add("argContentID", selectedTemplateFileId);
-                arguments.Add("argPrintFileId", namingCardUrlPath);
-                InDesignServerScriptUtils.RunScriptOnInDesignServer(propertyScriptFilePathInServer, propertyScriptType, propertyScriptFilePath, arguments);
+                arguments.Add("argContentID", contentId);
+                arguments.Add("argPrintFileId", namingCardContentId);
+                InDesignServerScriptUtils.RunScriptOnInDesignServer(scriptId, scriptName, scriptUrl, arguments);
             }
         }
 
 
         /// <summary>
         /// Handles content whose PELSALIATemplate property holds seven pipe-separated fields: website
-        /// id, template file id, a third field this path ignores, template URL, server script path,
-        /// script type and script file path. The template id and server script path are prefixed
-        /// with the website id taken from that string. The published content id and catalogue id
+        /// id, template file id, a third field this path ignores, template URL, script id, script
+        /// name and script URL. The template id and script id are prefixed with the website id
+        /// taken from that string. The published content id and catalogue id
         /// are prefixed with the current site name instead.
         /// </summary>
         private void DoCatalogueScript(object sender, ContentEventArgs e)
@@ -161,10 +160,10 @@ namespace CyveRo.InDesignIntegration.Initialization
             string contentId = e.Content.ContentLink.ID.ToString();
             string selectedTemplateFileId = string.Empty;
             string templateFilePath = string.Empty;
-            string catalogueUrlPath = string.Empty;
-            string propertyScriptFilePathInServer = string.Empty;
-            string propertyScriptType = string.Empty;
-            string propertyScriptFilePath = string.Empty;
+            string catalogueContentId = string.Empty;
+            string scriptId = string.Empty;
+            string scriptName = string.Empty;
+            string scriptUrl = string.Empty;
             // Listing all properties on the content
             foreach (var property in e.Content.Property)
             {
@@ -181,9 +180,9 @@ namespace CyveRo.InDesignIntegration.Initialization
                         selectedTemplateFileId = websiteid + "_" + templateInfo[1];
                         templateFilePath = templateInfo[3];
 
-                        propertyScriptFilePathInServer = websiteid + "_" + templateInfo[4];
-                        propertyScriptType = templateInfo[5];
-                        propertyScriptFilePath = templateInfo[6];
+                        scriptId = websiteid + "_" + templateInfo[4];
+                        scriptName = templateInfo[5];
+                        scriptUrl = templateInfo[6];
 
                     }
                 }
@@ -194,15 +193,15 @@ namespace CyveRo.InDesignIntegration.Initialization
                     var referenced = UrlResolver.Current.Route(urlBuilder);
                     // Resolved the same way as the naming-card links, then prefixed at once, e.g.
                     // Main_57 for content 57 on a site named Main.
-                    catalogueUrlPath = referenced == null ? string.Empty : SiteDefinition.Current.Name + "_" + referenced.ContentLink.ID.ToString();
+                    catalogueContentId = referenced == null ? string.Empty : SiteDefinition.Current.Name + "_" + referenced.ContentLink.ID.ToString();
                 }
             }
-            if (string.IsNullOrEmpty(selectedTemplateFileId) || string.IsNullOrEmpty(catalogueUrlPath))
+            if (string.IsNullOrEmpty(selectedTemplateFileId) || string.IsNullOrEmpty(catalogueContentId))
             {
                 return;
             }
 
-            if (string.IsNullOrEmpty(propertyScriptFilePathInServer))
+            if (string.IsNullOrEmpty(scriptId))
             {
                 return;
             }
@@ -210,9 +209,9 @@ namespace CyveRo.InDesignIntegration.Initialization
             arguments.Add("argTemplateContentID", selectedTemplateFileId);
             arguments.Add("argTemplateUrl", templateFilePath);
             arguments.Add("argContentID", SiteDefinition.Current.Name + "_" + contentId);
-            arguments.Add("argPrintFileId", catalogueUrlPath);
-            InDesignServerScriptUtils.RunScriptOnInDesignServer(propertyScriptFilePathInServer,
-                propertyScriptType, propertyScriptFilePath, arguments);
+            arguments.Add("argPrintFileId", catalogueContentId);
+            InDesignServerScriptUtils.RunScriptOnInDesignServer(scriptId,
+                scriptName, scriptUrl, arguments);
         }
 
         /// <summary>

@@ -90,7 +90,7 @@ namespace CyveRo.InDesignIntegration.Repositories
 
                 // ContentReferenceId holds the content link as a string. SaveStyleDefinitionGroup
                 // turns it back into a ContentReference to find the same file again.
-                var styleDefinition = new StyleDefinitionGroup()
+                var styleDefinitionGroup = new StyleDefinitionGroup()
                 {
                     Name = styleDefinitionContentFile.Name,
                     ContentReferenceId = styleDefinitionContentFile.ContentLink.ToString()
@@ -102,11 +102,11 @@ namespace CyveRo.InDesignIntegration.Repositories
                 {
                     using (var readStream = styleDefinitionContentFile.BinaryData.OpenRead())
                     {
-                        styleDefinition.StyleDefinitions = ReadStyleDefinitions(readStream);
+                        styleDefinitionGroup.StyleDefinitions = ReadStyleDefinitions(readStream);
                     }
                 }
 
-                return styleDefinition;
+                return styleDefinitionGroup;
             }
             catch (Exception ex)
             {

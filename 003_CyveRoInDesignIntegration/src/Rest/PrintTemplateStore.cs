@@ -65,7 +65,6 @@ namespace CyveRo.InDesignIntegration.Rest
                 styleGroup = styleDefinitionRepository.CreateDefaultStyleDefinitionGroup();
             }
 
-            var styleDefinitionGroup = styleGroup;
             if (printTemplate.Rows != null && printTemplate.Rows.Any())
             {
                 layout.Append(
@@ -94,7 +93,7 @@ namespace CyveRo.InDesignIntegration.Rest
 
                             // The inline style for the cell's text comes from
                             // StyleDefinitionUtils, based on the resolved group and the cell.
-                            var style = StyleDefinitionUtils.BuildStyleForColumnLayout(styleDefinitionGroup, cell);
+                            var style = StyleDefinitionUtils.BuildStyleForColumnLayout(styleGroup, cell);
 
                             // The box shows the bound property name, or a placeholder telling the
                             // editor where to drop content when no property is assigned.
@@ -110,12 +109,12 @@ namespace CyveRo.InDesignIntegration.Rest
                                     "<div class=\"row\" style=\"height: 100%;border: 1px #2980bd solid;padding:15px;overflow:hidden;{0}\">{1}</div>",
                                     style, "Drop property content here"));
                             }
-                            layout.Append(string.Format("</div>"));
+                            layout.Append("</div>");
                         }
                     }
-                    layout.Append(string.Format("</div>"));
+                    layout.Append("</div>");
                 }
-                layout.Append(string.Format("</div>"));
+                layout.Append("</div>");
             }
             return layout.ToString();
         }

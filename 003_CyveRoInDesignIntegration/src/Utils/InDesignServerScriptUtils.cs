@@ -93,8 +93,6 @@ namespace CyveRo.InDesignIntegration.Utils
         public static RunScriptResult RunScriptOnInDesignServer(string scriptID, string scriptName, string scriptUrl,
             Dictionary<string, string> scriptParameters)
         {
-            RunScriptResult runScriptResult = null;
-
             // The four fixed arguments always come first, and every caller parameter is appended
             // after them in dictionary order.
             var scriptArgs = new List<IDSPScriptArg>
@@ -117,9 +115,7 @@ namespace CyveRo.InDesignIntegration.Utils
 
             // The run blocks until ScriptRunner returns, and its result is handed back to the
             // caller unchanged.
-            runScriptResult = ScriptRunner.Instance.DoRunScript(new Script(BuildScriptFilePathOnServer("PELSALIA_ScriptMaster.jsx"), scriptArgs.ToArray(), true));
-
-            return runScriptResult;
+            return ScriptRunner.Instance.DoRunScript(new Script(BuildScriptFilePathOnServer("PELSALIA_ScriptMaster.jsx"), scriptArgs.ToArray(), true));
         }
 
 

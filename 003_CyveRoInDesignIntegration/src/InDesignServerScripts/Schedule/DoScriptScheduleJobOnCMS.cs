@@ -53,10 +53,10 @@ namespace CyveRo.InDesignIntegration.InDesignServerScripts.Schedule
         }
 
         /// <summary>
-        /// Expects seven pipe-separated fields: website id, template file id, catalogue id,
-        /// template URL, server script path, script type and script file path. An empty string
-        /// returns a failed result. A wrong field count or any empty field returns null, which the
-        /// caller passes over without error. The catalogue id must be present but isn't sent.
+        /// Expects seven pipe-separated fields: website id, template file id, template name,
+        /// template URL, script id, script name and script URL. An empty string returns a failed
+        /// result. A wrong field count or any empty field returns null, which the caller passes
+        /// over without error. The template name must be present but isn't sent.
         /// </summary>
         public static RunScriptResult RunTemplateForContentOnInDesignServer(string templateInfo, string printParentFolderId, string documentParenttFolderId)
         {
@@ -69,27 +69,26 @@ namespace CyveRo.InDesignIntegration.InDesignServerScripts.Schedule
                 {
                     string websiteid = dataProperty[0];
                     string selectedTemplateFileId = dataProperty[1];
-                    string configuredCatalogueId = dataProperty[2];
+                    string templateName = dataProperty[2];
                     string templateUrlPath = dataProperty[3];
-                    string propertyScriptFilePathInServer = dataProperty[4];
-                    string propertyScriptType = dataProperty[5];
-                    string propertyScriptFilePath = dataProperty[6];
+                    string scriptId = dataProperty[4];
+                    string scriptName = dataProperty[5];
+                    string scriptUrl = dataProperty[6];
                     if (!string.IsNullOrEmpty(websiteid) && !string.IsNullOrEmpty(selectedTemplateFileId)
-                        && !string.IsNullOrEmpty(configuredCatalogueId) && !string.IsNullOrEmpty(templateUrlPath)
-                        && !string.IsNullOrEmpty(propertyScriptFilePathInServer) && !string.IsNullOrEmpty(propertyScriptType)
-                        && !string.IsNullOrEmpty(propertyScriptFilePath))
+                        && !string.IsNullOrEmpty(templateName) && !string.IsNullOrEmpty(templateUrlPath)
+                        && !string.IsNullOrEmpty(scriptId) && !string.IsNullOrEmpty(scriptName)
+                        && !string.IsNullOrEmpty(scriptUrl))
                     {
                         Dictionary<string, string> arguments = new Dictionary<string, string>();
                         // Example: website id Main with template 42 and folders 10 and 11 gives
-                        // Main_42, Main_10 and Main_11. The server script path gets the same
-                        // prefix.
+                        // Main_42, Main_10 and Main_11. The script id gets the same prefix.
                         arguments.Add("argTemplateContentID", websiteid + "_" + selectedTemplateFileId);
                         arguments.Add("argTemplateUrl", templateUrlPath);
                         arguments.Add("argPrintParentFolderId", websiteid + "_" + printParentFolderId);
                         arguments.Add("argDocumentParentFolderId", websiteid + "_" + documentParenttFolderId);
 
-                        result = InDesignServerScriptUtils.RunScriptOnInDesignServer(websiteid + "_" + propertyScriptFilePathInServer,
-                             propertyScriptType, propertyScriptFilePath, arguments);
+                        result = InDesignServerScriptUtils.RunScriptOnInDesignServer(websiteid + "_" + scriptId,
+                             scriptName, scriptUrl, arguments);
                     }
                 }
             }
@@ -118,7 +117,7 @@ namespace CyveRo.InDesignIntegration.InDesignServerScripts.Schedule
                 currentJobDefiniton.ID.ToString(CultureInfo.InvariantCulture));
 
 
-            string expectedScriptFilePath = dynamicStoreValues.ContainsKey("lbSelectedTemplates") ?
+            string selectedTemplates = dynamicStoreValues.ContainsKey("lbSelectedTemplates") ?
                 dynamicStoreValues["lbSelectedTemplates"] as string : string.Empty;
 
             string printFolder = dynamicStoreValues.ContainsKey("ddlPrintFolder") ?
@@ -128,57 +127,57 @@ namespace CyveRo.InDesignIntegration.InDesignServerScripts.Schedule
                 dynamicStoreValues["ddlProjectFolder"] as string : string.Empty;
 
 
-            if (!string.IsNullOrEmpty(expectedScriptFilePath))
+            if (!string.IsNullOrEmpty(selectedTemplates))
             {
                 if (string.IsNullOrEmpty(printFolder))
                 {
-                    throw new Exception(string.Format("You have to select a print folder, then click Save values button before running the job"));
+                    throw new Exception("You have to select a print folder, then click Save values button before running the job");
                 }
                 if (string.IsNullOrEmpty(projectFolder))
                 {
-                    throw new Exception(string.Format("You have to select a document folder, then click Save values button before running the job"));
+                    throw new Exception("You have to select a document folder, then click Save values button before running the job");
                 }
 
-                RunScriptResult r = null;
+                RunScriptResult runResult = null;
                 // Selections are separated by @#$, with empty entries dropped. Each must split on
                 // # into exactly two parts, the second being the template info; e.g. a#x@#$b#y
                 // yields templates x and y. Any other shape throws.
-                string[] filePaths = expectedScriptFilePath.Split(new[] { "@#$" }, StringSplitOptions.RemoveEmptyEntries);
-                if (filePaths != null && filePaths.Length > 0)
+                string[] templateEntries = selectedTemplates.Split(new[] { "@#$" }, StringSplitOptions.RemoveEmptyEntries);
+                if (templateEntries != null && templateEntries.Length > 0)
                 {
-                    foreach (string filePath in filePaths)
+                    foreach (string templateEntry in templateEntries)
                     {
-                        string[] propertyValues = filePath.Split(new[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
-                        if (propertyValues != null && propertyValues.Length == 2)
+                        string[] textAndValue = templateEntry.Split(new[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
+                        if (textAndValue != null && textAndValue.Length == 2)
                         {
-                            r = RunTemplateForContentOnInDesignServer(propertyValues[1], printFolder, projectFolder);
+                            runResult = RunTemplateForContentOnInDesignServer(textAndValue[1], printFolder, projectFolder);
 
                             // The first failed run throws, so later templates don't run.
-                            if (r != null && !r.Success)
+                            if (runResult != null && !runResult.Success)
                             {
                                 string message = string.Format("Run template in InDesign Server failed \\nError: {0}",
-                                    r.ErrorString);
+                                    runResult.ErrorString);
                                 result.AppendLineIfNotEmpty(message);
                                 throw new Exception(message);
                             }
                         }
                         else
                         {
-                            throw new Exception(string.Format("Data of the selected template is invalid"));
+                            throw new Exception("Data of the selected template is invalid");
                         }
 
                     }
                     // Only the last run decides the success line. Its output is included when the
                     // service returned string data; otherwise the parentheses are empty.
-                    if (r != null && r.Success)
+                    if (runResult != null && runResult.Success)
                     {
-                        result.AppendLineIfNotEmpty(string.Format("Run template in InDesign Server is done \\n({0})", r.OutputData.data is string ? r.OutputData.data : string.Empty));
+                        result.AppendLineIfNotEmpty(string.Format("Run template in InDesign Server is done \\n({0})", runResult.OutputData.data is string ? runResult.OutputData.data : string.Empty));
                     }
                 }
             }
             else
             {
-                throw new Exception(string.Format("You have to select a template, then click Save values button before running the job"));
+                throw new Exception("You have to select a template, then click Save values button before running the job");
             }
 
         }
